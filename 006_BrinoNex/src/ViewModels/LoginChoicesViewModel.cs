@@ -1,0 +1,78 @@
+using System;
+using System.Windows.Input;
+using analytics;
+
+using BrinoNex.Common.Mvvm;
+using BrinoNex.Models;
+using BrinoNex.Views;
+
+namespace BrinoNex.ViewModels
+{
+    public class LoginChoicesViewModel : PropertyChangedBase
+    {
+        #region Fields
+
+        private SessionManager _sessionManager;
+
+        #endregion
+
+        #region Events
+
+        public event Action OnClose;
+
+        #endregion
+
+        #region Properties
+
+        public ICommand LoginFacebookCommand { get; }
+        public ICommand LoginCommand { get; }
+        public ICommand NeedAccountCommand { get; }
+
+        #endregion
+
+        #region Constructors
+
+        private AnalyticsMgr analyticsMgr = AnalyticsMgr.getInstance();
+        public LoginChoicesViewModel(SessionManager sessionManager)        
+        {
+            _sessionManager = sessionManager;
+            
+            // Each choice builds the next window, closes this one, then shows the new window
+            // modally.
+            LoginFacebookCommand = new Command(o =>
+            {
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.FACEBOOK, AnalyticsMgr.Action.OPEN, AnalyticsMgr.Label.CLIENT_LOGIN);
+                // The Facebook login view model shares this session manager.
+                var window = new FacebookWindow(new FacebookLoginViewModel(_sessionManager));
+                OnClose?.Invoke();
+                window.ShowDialog();
+            });
+
+            LoginCommand = new Command(o =>
+            {
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.FACEBOOK, AnalyticsMgr.Action.OPEN, AnalyticsMgr.Label.CLIENT_CHOOSE_LOGIN);
+                var window = new LoginWindow(new LoginViewModel(_sessionManager));
+                OnClose?.Invoke();
+                window.ShowDialog();
+            });
+
+            // The analytics calls and window placement here match FacebookLoginViewModel's OK
+            // handler; keep the two in step.
+            NeedAccountCommand = new Command(o =>
+            {
+                analyticsMgr.SendScreen(AnalyticsMgr.Screen.LOGIN_FACEBOOK_ERROR);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.FACEBOOK, AnalyticsMgr.Action.OPEN, AnalyticsMgr.Label.REASON_GET_ACCOUNT);
+                var win = new NeedAccountWindow
+                {
+                    Top = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height / 2
+                };
+                // The window is centred horizontally on the primary screen. On a 1920 by 1080
+                // screen with a 600-wide window, Left is 660 and Top is 540.
+                win.Left = (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width - win.Width) / 2;
+                win.ShowDialog();
+            });
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,70 @@
+using System;
+using System.Windows;
+using System.Windows.Input;
+using analytics;
+using BrinoNex.ViewModels;
+
+namespace BrinoNex.Views
+{
+    /// <summary>
+    /// Логика взаимодействия для TipsWindow.xaml
+    /// </summary>
+    public partial class TipsWindow
+    {
+        public TipsWindow()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Each handler closes the tips window first. It acts only while the main window is loaded;
+        /// otherwise the click just closes tips.
+        /// </summary>
+        private void HowToUseClick(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+            if (Application.Current.MainWindow.IsLoaded)
+            {
+                AnalyticsMgr.getInstance().SendEvent(AnalyticsMgr.Category.UISection, AnalyticsMgr.Action.Clicked, AnalyticsMgr.Label.OnboardingHowToUse);
+                App.mainWindow.showRecommendationsForUse();
+            }
+        }
+
+        private void WizardClick(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+            if (Application.Current.MainWindow.IsLoaded)
+            {
+                AnalyticsMgr.getInstance().SendEvent(AnalyticsMgr.Category.UISection, AnalyticsMgr.Action.Clicked, AnalyticsMgr.Label.OnboardingSetupWizard);
+                App.mainWindow.showSetupWizard();
+            }
+        }
+
+        private void SelectDevicesClick(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+            if (Application.Current.MainWindow.IsLoaded)
+            {
+                AnalyticsMgr.getInstance().SendEvent(AnalyticsMgr.Category.UISection, AnalyticsMgr.Action.Clicked, AnalyticsMgr.Label.OnboardingSelectDevices);
+                // This passes an empty argument, unlike the "howToUse" and "enableAllBG" runs in
+                // the wizard.
+                MainWindow.RunSelectDevices("");
+            }
+        }
+        
+        private void HelpClick(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+            if (Application.Current.MainWindow.IsLoaded)
+            {
+                AnalyticsMgr.getInstance().SendEvent(AnalyticsMgr.Category.UISection, AnalyticsMgr.Action.Clicked, AnalyticsMgr.Label.OnboardingHelp);
+                App.mainWindow.showHelpWindow();
+            }
+        }
+
+        private void WindowMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            this.DragMove();
+        }
+    }
+}
