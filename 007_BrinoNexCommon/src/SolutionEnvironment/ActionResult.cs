@@ -34,7 +34,7 @@ namespace BrinoNex.Common.SolutionEnvironment
                 {
                     // Any exception while opening the stream, not only network ones, is caught
                     // below and reported as no connection.
-                    using (var stream = client.OpenRead("http://clients3.google.com/generate_204"))
+                    using (var stream = client.OpenRead(AddressSettings.ConnectivityProbe))
                     {
                         return new ActionResult(true);
                     }
