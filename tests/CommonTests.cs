@@ -87,19 +87,11 @@ namespace BrinoNex.Tests
         [Fact]
         public void VerifyInternetConnectionUsesTheProbeSetting()
         {
-            using (var probe = new ProbeServer())
+            using (new ProfileServerFixture())
             {
-                Environment.SetEnvironmentVariable("BRINONEX_CONNECTIVITY_PROBE", probe.Url);
-                try
-                {
-                    var online = ActionResult.VerifyInternetConnection("log in");
-                    Assert.True(online.Success);
-                    Assert.True(online.IsInternetConnected);
-                }
-                finally
-                {
-                    Environment.SetEnvironmentVariable("BRINONEX_CONNECTIVITY_PROBE", null);
-                }
+                var online = ActionResult.VerifyInternetConnection("log in");
+                Assert.True(online.Success);
+                Assert.True(online.IsInternetConnected);
             }
 
             Environment.SetEnvironmentVariable("BRINONEX_CONNECTIVITY_PROBE", "http://127.0.0.1:1/generate_204");

@@ -38,7 +38,7 @@ namespace melberel
 
         public HpsClient()
         {
-            apiClient = new ApiClient("https://profiles-service.example/v0");
+            apiClient = new ApiClient(AddressSettings.ProfileServer);
             Configuration.Default.setApiClientUsingDefault(apiClient);
         }
 
