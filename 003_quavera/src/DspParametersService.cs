@@ -542,7 +542,7 @@ namespace quavera
       try
       {
         using (WebClient client = new WebClient())
-        using (client.OpenRead("http://clients3.google.com/generate_204"))
+        using (client.OpenRead(AddressSettings.ConnectivityProbe))
         {
           return true;
         }
@@ -675,7 +675,7 @@ namespace quavera
     /// An unchanged state returns true without touching the processor. A changed flag is stored
     /// even if the update returns false, and it takes effect with the next successful update.
     /// </summary>
-    public bool SwitchDspProcessing(bool state)
+    public bool SwitchDspProcessing(bool state = true)
     {
       if (dsp_enabled == state) return true;
       dsp_enabled = state;
@@ -763,13 +763,13 @@ namespace quavera
       // Updating
       foreach (var p in newConfig)
       {
-        string name = ModifyDspNametoHpsName(p.Value.name);
-        paramList.Add(name, new JValue(p.Value.value));
+        string hps_name = ModifyDspNametoHpsName(p.Value.name);
+        paramList.Add(hps_name, new JValue(p.Value.value));
         // This check only logs; parameters missing from the original profile are uploaded anyway.
-        if (!((JObject)model.Parameters).ContainsKey(name))
-          logger.Debug("Error, can not find parametsr " + name);
+        if (!((JObject)model.Parameters).ContainsKey(hps_name))
+          logger.Debug("Error, can not find parametsr " + hps_name);
         else
-          logger.Debug("Success, parameter name " + name + " exists in original paramaters.");
+          logger.Debug("Success, parameter name " + hps_name + " exists in original paramaters.");
       }
 
       // Replaces the copied parameters outright, so original values with no match in the

@@ -70,6 +70,13 @@ namespace HpsServer
         {
             listener.Start();
             new Thread(Serve) { IsBackground = true, Name = "HpsServer" }.Start();
+            // Returns once the server answers. On Mono this first request also has HttpListener
+            // pick its encodings before a registered CodePagesEncodingProvider (which asks Windows
+            // for the ANSI code page) can break it.
+            using (var client = new WebClient())
+            {
+                client.OpenRead(ProbeUrl).Dispose();
+            }
         }
 
         public void Dispose()
