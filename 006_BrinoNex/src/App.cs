@@ -45,7 +45,7 @@ namespace BrinoNex {
             string version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
             logger.Debug("Starting BrinoNex application version: " + version + " arguments: " + string.Join("-", e.Args));
             analyticsMgr.SetAppVersion(version);
-            analyticsMgr.SendEvent(AnalyticsMgr.Category.App, AnalyticsMgr.Action.Info, AnalyticsMgr.Label.AppStarted, 1);
+            analyticsMgr.SendEvent(AnalyticsMgr.Category.appEvent, AnalyticsMgr.Action.automatic, AnalyticsMgr.Label.StartApplication, 1);
 
             // Either a 32-bit process or a 32-bit OS ends startup before any instance check or
             // window is created.
@@ -141,14 +141,14 @@ namespace BrinoNex {
             }
 
             mainWindow.Show();
-            analyticsMgr.SendScreen(AnalyticsMgr.Screen.Main);
+            analyticsMgr.SendScreen(AnalyticsMgr.Screen.main_screen);
 
             if (!mainVm.Model.HasCachedCredentials) {
                 Views.LoginChoicesWindow loginWindow = new Views.LoginChoicesWindow(new ViewModels.LoginChoicesViewModel(mainVm.Model));
                 // Modal, so OnStartup does not return until the dialog closes. The LoginChoices
                 // screen is reported after it closes.
                 loginWindow.ShowDialog();
-                analyticsMgr.SendScreen(AnalyticsMgr.Screen.LoginChoices);
+                analyticsMgr.SendScreen(AnalyticsMgr.Screen.login_screen);
             }
         }
 
@@ -164,7 +164,7 @@ namespace BrinoNex {
                 }
                 exceptionHandled = e.Exception;
                 Common.AppCenter.AppCenter.TrackError(e.Exception);
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.Error, AnalyticsMgr.Action.Info, AnalyticsMgr.Label.UnhandledException, 1);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.appEvent, AnalyticsMgr.Action.automatic, AnalyticsMgr.Label.UnhandledException, 1);
                 logger.Error(e.Exception, "BrinoNex Application_DispatcherUnhandledException");
                 if (e.Exception.InnerException != null) {
                     logger.Error(e.Exception.InnerException, "BrinoNex Application_DispatcherUnhandledException Inner Exception");
@@ -188,7 +188,7 @@ namespace BrinoNex {
                 }
                 exceptionHandled = exception;
                 Common.AppCenter.AppCenter.TrackError(exception);
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.Error, AnalyticsMgr.Action.Info, AnalyticsMgr.Label.UnhandledException, 1);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.appEvent, AnalyticsMgr.Action.automatic, AnalyticsMgr.Label.UnhandledException, 1);
                 logger.Error(exception, "BrinoNex CurrentDomain_UnhandledException");
                 Views.MessageBox.Create(exception.Message, "Uncaught Custom Thread Exception", "", false).ShowDialog();
                 if (exception.InnerException != null) {

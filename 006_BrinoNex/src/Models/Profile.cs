@@ -127,7 +127,7 @@ namespace BrinoNex.Models
 					// Every distinct value sends one slider event, so dragging through 86 to 80
 					// sends six. The field is updated before ChangeParameter, so the getter
 					// already returns the new value during that call.
-					AnalyticsMgr.getInstance().SendSliderMove(AnalyticsMgr.Label.DASHBOARD_PROFILE_COMFORT_LEFT);
+					AnalyticsMgr.getInstance().SendSliderMove(AnalyticsMgr.Label.ComfortSliderLeft);
 					_model.ChangeParameter(ParameterType.Comfort, ChannelType.Left, this.comfortLeft);
 					this.RaisePropertyChanged("ComfortLeft");
 				}
@@ -145,7 +145,7 @@ namespace BrinoNex.Models
 				if (this.comfortRight != value)
 				{
 					this.comfortRight = value;
-					AnalyticsMgr.getInstance().SendSliderMove(AnalyticsMgr.Label.DASHBOARD_PROFILE_COMFORT_RIGHT);
+					AnalyticsMgr.getInstance().SendSliderMove(AnalyticsMgr.Label.ComfortSliderRight);
 					_model.ChangeParameter(ParameterType.Comfort, ChannelType.Right, this.comfortRight);
 					this.RaisePropertyChanged("ComfortRight");
 				}
@@ -163,7 +163,7 @@ namespace BrinoNex.Models
 				if (this.boostLeft != value)
 				{
 					this.boostLeft = value;
-					AnalyticsMgr.getInstance().SendSliderMove(AnalyticsMgr.Label.DASHBOARD_PROFILE_BOOST_LEFT);
+					AnalyticsMgr.getInstance().SendSliderMove(AnalyticsMgr.Label.BoostSliderLeft);
 					_model.ChangeParameter(ParameterType.Boost, ChannelType.Left, this.boostLeft);
 					this.RaisePropertyChanged("BoostLeft");
 				}
@@ -181,7 +181,7 @@ namespace BrinoNex.Models
 				if (this.boostRight != value)
 				{
 					this.boostRight = value;
-					AnalyticsMgr.getInstance().SendSliderMove(AnalyticsMgr.Label.DASHBOARD_PROFILE_BOOST_RIGHT);
+					AnalyticsMgr.getInstance().SendSliderMove(AnalyticsMgr.Label.BoostSliderRight);
 					_model.ChangeParameter(ParameterType.Boost, ChannelType.Right, this.boostRight);
 					this.RaisePropertyChanged("BoostRight");
 				}
@@ -199,7 +199,7 @@ namespace BrinoNex.Models
 				if (this.fullnessLeft != value)
 				{
 					this.fullnessLeft = value;
-					AnalyticsMgr.getInstance().SendSliderMove(AnalyticsMgr.Label.DASHBOARD_PROFILE_FULLNESS_LEFT);
+					AnalyticsMgr.getInstance().SendSliderMove(AnalyticsMgr.Label.FullnessSliderLeft);
 					_model.ChangeParameter(ParameterType.Fullness, ChannelType.Left, this.fullnessLeft);
 					this.RaisePropertyChanged("FullnessLeft");
 				}
@@ -217,7 +217,7 @@ namespace BrinoNex.Models
 				if (this.fullnessRight != value)
 				{
 					this.fullnessRight = value;
-					AnalyticsMgr.getInstance().SendSliderMove(AnalyticsMgr.Label.DASHBOARD_PROFILE_FULLNESS_RIGHT);
+					AnalyticsMgr.getInstance().SendSliderMove(AnalyticsMgr.Label.FullnessSliderRight);
 					_model.ChangeParameter(ParameterType.Fullness, ChannelType.Right, this.fullnessRight);
 					this.RaisePropertyChanged("FullnessRight");
 				}

@@ -10,6 +10,7 @@ using System.Text;
 using System.Timers;
 using analytics;
 using BrinoNex.Properties;
+using Settings = BrinoNex.Properties.Settings;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
 using IO.Swagger.Model;
@@ -140,7 +141,7 @@ namespace BrinoNex.Models
 				CheckSubscriptionAndLoad();
 				CurrentUser.UpdateUserDetails(dspService.GetCurrentUser());
 				analytics.AnalyticsMgr.getInstance().SetUserDetails(CurrentUser.Id, CurrentUser.Email);
-				analyticsMgr.SendEvent(AnalyticsMgr.Category.ACCOUNT, AnalyticsMgr.Action.USER_LOGIN, AnalyticsMgr.Label.LOGIN_OK);
+				analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.automatic, AnalyticsMgr.Label.LoginSuccess);
 				var cachedUserSettings = Storage.TryToRestoreUserSettings(CurrentUser.Id);
 				if (cachedUserSettings != null)
 				{
@@ -163,8 +164,8 @@ namespace BrinoNex.Models
 		public bool AddProfile(string name)
 		{
             logger.Debug("AddProfile requested. Name: " + name);
-            analyticsMgr.SendEvent(AnalyticsMgr.Category.PROFILES, AnalyticsMgr.Action.WIZARD,
-				AnalyticsMgr.Label.ADD_PROFILE , value: 1);
+            analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.buttonClick,
+				AnalyticsMgr.Label.AddProfile , value: 1);
 			if (!CheckSubscriptionAndLoad(false))
 				return false;
 
@@ -183,8 +184,8 @@ namespace BrinoNex.Models
                     if (profile.ID.Equals(newProfile.Id.ToString()))
                     {
                         SetCurrentProfile(profile);
-                        analyticsMgr.SendEvent(AnalyticsMgr.Category.PROFILES, AnalyticsMgr.Action.USER_ADD_PROFILE,
-                                AnalyticsMgr.Label.ADD_PROFILE_OK, value: 1);
+                        analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.automatic,
+                                AnalyticsMgr.Label.AddProfileSuccess, value: 1);
                         found = true;
                     }
                 }
@@ -192,15 +193,15 @@ namespace BrinoNex.Models
                 if (found == false)
                 {
                     logger.Error("Added profile wasn't found on server. Name: " + newProfile.Name + " ID: " + newProfile.Id.ToString());
-                    analyticsMgr.SendEvent(AnalyticsMgr.Category.PROFILES, AnalyticsMgr.Action.USER_ADD_PROFILE,
-                            AnalyticsMgr.Label.ADD_PROFILE_NOT_ADDED, value: 1);
+                    analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.automatic,
+                            AnalyticsMgr.Label.AddProfileFailed, value: 1);
                     Views.MessageBox.Create("Failed to save profile: " + newProfile.Name).ShowDialog();
                     return false;
                 }
 				return true;
 			}
-            analyticsMgr.SendEvent(AnalyticsMgr.Category.PROFILES, AnalyticsMgr.Action.USER_ADD_PROFILE,
-                        AnalyticsMgr.Label.ADD_PROFILE_NOT_ADDED, value: 1);
+            analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.automatic,
+                        AnalyticsMgr.Label.AddProfileFailed, value: 1);
             Views.MessageBox.Create("Failed to Add profile: " + name).ShowDialog();
 			return false;
 		}
@@ -209,8 +210,8 @@ namespace BrinoNex.Models
 		{
             string id = CurrentProfile.ID;
             logger.Debug("DeleteCurrentProfile requested. Name: " + CurrentProfile.Name + "  ID: " + id);
-            analyticsMgr.SendEvent(AnalyticsMgr.Category.PROFILES, AnalyticsMgr.Action.WIZARD,
-                AnalyticsMgr.Label.DELETE_PROFILE, value: 1);
+            analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.buttonClick,
+                AnalyticsMgr.Label.DeleteProfile, value: 1);
             if (!CheckSubscriptionAndLoad(false))
 				return false;
 
@@ -224,13 +225,13 @@ namespace BrinoNex.Models
 			{
 				updateProfiles();
                 logger.Debug("Successfully deleted profile:" + id + " selected profile: " + CurrentProfile.Name);
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.PROFILES, AnalyticsMgr.Action.USER_DELETE_PROFILE,
-                        AnalyticsMgr.Label.DELETE_PROFILE_OK, value: 1);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.automatic,
+                        AnalyticsMgr.Label.DeleteProfiletSuccess, value: 1);
                 return true;
 			}
             logger.Debug("DeleteCurrentProfile failed:" + id + " selected profile: " + CurrentProfile.Name);
-            analyticsMgr.SendEvent(AnalyticsMgr.Category.PROFILES, AnalyticsMgr.Action.USER_DELETE_PROFILE,
-                        AnalyticsMgr.Label.DELETE_PROFILE_NOT_DELETED, value: 1);
+            analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.automatic,
+                        AnalyticsMgr.Label.DeleteProfileFailed, value: 1);
             Views.MessageBox.Create(res.ErrorMessageText, res.ErrorHeader).ShowDialog();
 
             return false;
@@ -422,11 +423,11 @@ namespace BrinoNex.Models
 					autoReloginTimer.Start();
 				}
 				CheckSubscriptionAndLoad();
-				analyticsMgr.SendEvent(AnalyticsMgr.Category.ACCOUNT, AnalyticsMgr.Action.USER_LOGIN,AnalyticsMgr.Label.LOGIN_OK);
+				analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.automatic,AnalyticsMgr.Label.LoginSuccess);
 				return new ActionResult(true, "", "");
             }
             else {
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.ACCOUNT, AnalyticsMgr.Action.USER_LOGIN, AnalyticsMgr.Label.LOGIN_FAILED);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.automatic, AnalyticsMgr.Label.LoginFailed);
             }
             return result;
         }
@@ -511,9 +512,9 @@ namespace BrinoNex.Models
 
                             if (analyticsMgr.IsUsageDurationValid(time))
                             {
-                                analyticsMgr.SendEvent(AnalyticsMgr.Category.SESSION, AnalyticsMgr.Action.SESSION_TIME, 0, value: time);
-                                analyticsMgr.SendUserTiming(AnalyticsMgr.SessionTracking.SESSION,
-                                        AnalyticsMgr.Label.AUDIO_SESSION, time);
+                                analyticsMgr.SendEvent(AnalyticsMgr.Category.appEvent, AnalyticsMgr.Action.usageDuration, 0, value: time);
+                                analyticsMgr.SendUserTiming(AnalyticsMgr.SessionTracking.usageSession,
+                                        AnalyticsMgr.Label.AdjustSound, time);
                             }
                             else
                             {
@@ -655,11 +656,11 @@ namespace BrinoNex.Models
 		public void ForgotPassword(string email)
 		{
             if (dspService.ForgotPassword(email))
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.PROFILES, AnalyticsMgr.Action.USER_FORGET_PASSWORD,
-                    AnalyticsMgr.Label.FORGOT_PASSWORD_OK);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.automatic,
+                    AnalyticsMgr.Label.PasswordResetSuccess);
             else
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.PROFILES, AnalyticsMgr.Action.USER_FORGET_PASSWORD,
-                    AnalyticsMgr.Label.FORGOT_PASSWORD_NOT_SENT);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.automatic,
+                    AnalyticsMgr.Label.PasswordResetFailed);
         }
 
 		private void saveSelectedProfile(Profile profile)

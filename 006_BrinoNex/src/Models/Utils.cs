@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Mail;
 using System.IO;
 using System.Text;
+using BrinoNex.Common.SolutionEnvironment;
 
 namespace BrinoNex.Models
 {
@@ -82,7 +83,7 @@ namespace BrinoNex.Models
             try
             {
                 using (var client = new WebClient())
-                using (client.OpenRead("http://clients3.google.com/generate_204"))
+                using (client.OpenRead(AddressSettings.ConnectivityProbe))
                     return true;
             }
             catch

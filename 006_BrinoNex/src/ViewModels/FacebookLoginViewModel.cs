@@ -62,8 +62,8 @@ namespace BrinoNex.ViewModels
                 // Analytics are sent and the account window opens only after the user presses OK.
                 couldNotLogIn.SetFirstButton("OK", () =>
                 {
-                    analyticsMgr.SendScreen(AnalyticsMgr.Screen.LOGIN_FACEBOOK_ERROR);
-                    analyticsMgr.SendEvent(AnalyticsMgr.Category.FACEBOOK, AnalyticsMgr.Action.OPEN, AnalyticsMgr.Label.REASON_GET_ACCOUNT);
+                    analyticsMgr.SendScreen(AnalyticsMgr.Screen.store_links_screen);
+                    analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.buttonClick, AnalyticsMgr.Label.CreateAccount);
                     var win = new NeedAccountWindow
                     {
                         Top = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height / 2

@@ -41,7 +41,7 @@ namespace BrinoNex.ViewModels
             // modally.
             LoginFacebookCommand = new Command(o =>
             {
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.FACEBOOK, AnalyticsMgr.Action.OPEN, AnalyticsMgr.Label.CLIENT_LOGIN);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.buttonClick, AnalyticsMgr.Label.FacebookLogin);
                 // The Facebook login view model shares this session manager.
                 var window = new FacebookWindow(new FacebookLoginViewModel(_sessionManager));
                 OnClose?.Invoke();
@@ -50,7 +50,7 @@ namespace BrinoNex.ViewModels
 
             LoginCommand = new Command(o =>
             {
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.FACEBOOK, AnalyticsMgr.Action.OPEN, AnalyticsMgr.Label.CLIENT_CHOOSE_LOGIN);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.buttonClick, AnalyticsMgr.Label.LogIn);
                 var window = new LoginWindow(new LoginViewModel(_sessionManager));
                 OnClose?.Invoke();
                 window.ShowDialog();
@@ -60,8 +60,8 @@ namespace BrinoNex.ViewModels
             // handler; keep the two in step.
             NeedAccountCommand = new Command(o =>
             {
-                analyticsMgr.SendScreen(AnalyticsMgr.Screen.LOGIN_FACEBOOK_ERROR);
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.FACEBOOK, AnalyticsMgr.Action.OPEN, AnalyticsMgr.Label.REASON_GET_ACCOUNT);
+                analyticsMgr.SendScreen(AnalyticsMgr.Screen.store_links_screen);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.buttonClick, AnalyticsMgr.Label.CreateAccount);
                 var win = new NeedAccountWindow
                 {
                     Top = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height / 2

@@ -87,8 +87,8 @@ namespace BrinoNex.ViewModels
             });
             NeedAccountCommand = new Command(o =>
             {
-                analyticsMgr.SendScreen(AnalyticsMgr.Screen.Help);
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.Profile, AnalyticsMgr.Action.Click, AnalyticsMgr.Label.NeedHelp);
+                analyticsMgr.SendScreen(AnalyticsMgr.Screen.store_links_screen);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.buttonClick, AnalyticsMgr.Label.CreateAccount);
                 var needWind = new NeedAccountWindow() { Top = (double)Screen.PrimaryScreen.Bounds.Height / (4.0 * doubledpis.Item2) };
                 needWind.Left = (Screen.PrimaryScreen.Bounds.Width / doubledpis.Item1 - needWind.Width) / 2;
                 needWind.ShowDialog();

@@ -5,7 +5,6 @@ using NLog;
 using BrinoNex.Common.Models;
 using BrinoNex.Common.Mvvm;
 using BrinoNex.Common.SolutionEnvironment;
-using BrinoNex.Common.SystemEnvironment;
 using BrinoNex.Models;
 using BrinoNex.Services;
 using BrinoNex.Views;
@@ -80,9 +79,9 @@ namespace BrinoNex.ViewModels
             {
                 if (CurrentProfile != value)
                 {
-                    analyticsMgr.SendEvent(AnalyticsMgr.Category.Login,
-                                     AnalyticsMgr.Action.Save,
-                                     AnalyticsMgr.Label.Default);
+                    analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction,
+                                     AnalyticsMgr.Action.selectorChange,
+                                     AnalyticsMgr.Label.ProfileSelector);
                     Model.SetCurrentProfile(value);
                     RaisePropertyChanged("CurrentProfile");
                 }
@@ -189,7 +188,7 @@ namespace BrinoNex.ViewModels
                 {
                     return;
                 }
-                analytics.AnalyticsMgr.getInstance().SendSliderMove(analytics.AnalyticsMgr.Label.SystemVol);
+                analytics.AnalyticsMgr.getInstance().SendSliderMove(analytics.AnalyticsMgr.Label.SystemVolumeSlider);
 
                 // With no device, the cached value is left unchanged, so the slider keeps its
                 // previous level.
@@ -313,7 +312,7 @@ namespace BrinoNex.ViewModels
                             CurrentProfile.RichPinchedRight += (value - old);
                         }
                         CurrentProfile.RichPinchedLeft = value;
-                        analytics.AnalyticsMgr.getInstance().SendSliderMove(analytics.AnalyticsMgr.Label.RichPinchedLeft);
+                        analytics.AnalyticsMgr.getInstance().SendSliderMove(analytics.AnalyticsMgr.Label.PinchedSliderLeft);
                     }
                     else
                     {
@@ -323,7 +322,7 @@ namespace BrinoNex.ViewModels
                             CurrentProfile.RichPinchedLeft += (value - old);
                         }
                         CurrentProfile.RichPinchedRight = value;
-                        analytics.AnalyticsMgr.getInstance().SendSliderMove(analytics.AnalyticsMgr.Label.RichPinchedRight);
+                        analytics.AnalyticsMgr.getInstance().SendSliderMove(analytics.AnalyticsMgr.Label.PinchedSliderRight);
                     }
                     // The other ear is sent to the model first. RichPinchedOther is read after
                     // both fields change, so it carries the shifted value.
@@ -361,7 +360,7 @@ namespace BrinoNex.ViewModels
                             CurrentProfile.VowelsRight += (value - old);
                         }
                         CurrentProfile.VowelsLeft = value;
-                        analytics.AnalyticsMgr.getInstance().SendSliderMove(analytics.AnalyticsMgr.Label.VowelsLeft);
+                        analytics.AnalyticsMgr.getInstance().SendSliderMove(analytics.AnalyticsMgr.Label.VowelsSliderLeft);
                     }
                     else
                     {
@@ -371,7 +370,7 @@ namespace BrinoNex.ViewModels
                             CurrentProfile.VowelsLeft += (value - old);
                         }
                         CurrentProfile.VowelsRight = value;
-                        analytics.AnalyticsMgr.getInstance().SendSliderMove(analytics.AnalyticsMgr.Label.VowelsRight);
+                        analytics.AnalyticsMgr.getInstance().SendSliderMove(analytics.AnalyticsMgr.Label.VowelsSliderRight);
                     }
                     if (LockPress)
                     {
@@ -406,7 +405,7 @@ namespace BrinoNex.ViewModels
                             CurrentProfile.ConsonantsRight += (value - old);
                         }
                         CurrentProfile.ConsonantsLeft = value;
-                        analytics.AnalyticsMgr.getInstance().SendSliderMove(analytics.AnalyticsMgr.Label.ConsonantLeft);
+                        analytics.AnalyticsMgr.getInstance().SendSliderMove(analytics.AnalyticsMgr.Label.ConsonantsSliderLeft);
                     }
                     else
                     {
@@ -416,7 +415,7 @@ namespace BrinoNex.ViewModels
                             CurrentProfile.ConsonantsLeft += (value - old);
                         }
                         CurrentProfile.ConsonantsRight = value;
-                        analytics.AnalyticsMgr.getInstance().SendSliderMove(analytics.AnalyticsMgr.Label.ConsonantRight);
+                        analytics.AnalyticsMgr.getInstance().SendSliderMove(analytics.AnalyticsMgr.Label.ConsonantsSliderRight);
                     }
                     if (LockPress)
                     {
@@ -451,7 +450,7 @@ namespace BrinoNex.ViewModels
                             CurrentProfile.SharpMuffledsRight += (value - old);
                         }
                         CurrentProfile.SharpMuffledsLeft = value;
-                        analytics.AnalyticsMgr.getInstance().SendSliderMove(analytics.AnalyticsMgr.Label.SharpMuffledLeft);
+                        analytics.AnalyticsMgr.getInstance().SendSliderMove(analytics.AnalyticsMgr.Label.MuffledSliderLeft);
                     }
                     else
                     {
@@ -461,7 +460,7 @@ namespace BrinoNex.ViewModels
                             CurrentProfile.SharpMuffledsLeft += (value - old);
                         }
                         CurrentProfile.SharpMuffledsRight = value;
-                        analytics.AnalyticsMgr.getInstance().SendSliderMove(analytics.AnalyticsMgr.Label.SharpMuffledRight);
+                        analytics.AnalyticsMgr.getInstance().SendSliderMove(analytics.AnalyticsMgr.Label.MuffledSliderRight);
                     }
                     if (LockPress)
                     {
@@ -546,11 +545,11 @@ namespace BrinoNex.ViewModels
                 {
                     case SessionStates.Login:
                         {
-                            analyticsMgr.SendEvent(AnalyticsMgr.Category.Login,
-                                     AnalyticsMgr.Action.Click,
-                                     AnalyticsMgr.Label.CloudLogin);
+                            analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction,
+                                     AnalyticsMgr.Action.buttonClick,
+                                     AnalyticsMgr.Label.LogIn);
 
-                            analyticsMgr.SendScreen(AnalyticsMgr.Screen.LoginChoice);
+                            analyticsMgr.SendScreen(AnalyticsMgr.Screen.login_screen);
                             var loginChoice = new LoginChoicesWindow(new LoginChoicesViewModel(Model));
                             loginChoice.ShowDialog();
                             // After the login dialog closes, stored settings for the current user
@@ -564,9 +563,9 @@ namespace BrinoNex.ViewModels
                         }
                     case SessionStates.Subscribe:
                         {
-                            analyticsMgr.SendEvent(AnalyticsMgr.Category.Login,
-                                 AnalyticsMgr.Action.Click,
-                                 AnalyticsMgr.Label.Start);
+                            analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction,
+                                 AnalyticsMgr.Action.buttonClick,
+                                 AnalyticsMgr.Label.Subscribe);
 
                             // A failed check shows a connect-to-internet message when offline and
                             // the subscribe window otherwise. These windows are positioned in raw
@@ -579,7 +578,7 @@ namespace BrinoNex.ViewModels
                                 }
                                 else
                                 {
-                                    analyticsMgr.SendScreen(AnalyticsMgr.Screen.Subscribe);
+                                    analyticsMgr.SendScreen(AnalyticsMgr.Screen.subscription_screen);
                                     var subscp = new SubscribeWindow(Model.CurrentUser.Email, Model.CurrentUser.Id) { Top = Screen.PrimaryScreen.Bounds.Height / 2 };
                                     subscp.Left = (Screen.PrimaryScreen.Bounds.Width - subscp.Width) / 2;
                                     subscp.ShowDialog();
@@ -591,8 +590,8 @@ namespace BrinoNex.ViewModels
             });
             ProblemCommand = new Command(o =>
             {
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.Login,
-                                 AnalyticsMgr.Action.Click,
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction,
+                                 AnalyticsMgr.Action.buttonClick,
                                  AnalyticsMgr.Label.Problem);
                 var problemWindow = new ProblemWindow() { Top = Screen.PrimaryScreen.Bounds.Height / 2 };
                 problemWindow.Left = (Screen.PrimaryScreen.Bounds.Width - problemWindow.Width) / 2;
@@ -600,9 +599,9 @@ namespace BrinoNex.ViewModels
             });
             ToggleLockCommand = new Command(o =>
             {
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.Login,
-                                AnalyticsMgr.Action.Click,
-                                AnalyticsMgr.Label.Lock);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction,
+                                AnalyticsMgr.Action.buttonClick,
+                                AnalyticsMgr.Label.ChannelsLock);
 
                 // The lock flag is kept on MainWindow. LockPress mirrors it for binding.
                 MainWindow.AreChannelsLocked = !MainWindow.AreChannelsLocked;
@@ -618,9 +617,9 @@ namespace BrinoNex.ViewModels
             });
             AddProfileCommand = new Command(o =>
             {
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.Profile,
-                                 AnalyticsMgr.Action.Add,
-                                 AnalyticsMgr.Label.Profile);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction,
+                                 AnalyticsMgr.Action.buttonClick,
+                                 AnalyticsMgr.Label.AddProfile);
 
                 // Only Ready opens the dialog. Offline asks for a connection, and every other
                 // state needs login and a subscription.
@@ -647,8 +646,8 @@ namespace BrinoNex.ViewModels
             });
             DeleteProfileCommand = new Command(o =>
             {
-                    analyticsMgr.SendEvent(AnalyticsMgr.Category.Profile,
-                                     AnalyticsMgr.Action.Add,
+                    analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction,
+                                     AnalyticsMgr.Action.buttonClick,
                                      AnalyticsMgr.Label.DeleteProfile);
                 switch (Model.State)
                 {
@@ -829,8 +828,8 @@ namespace BrinoNex.ViewModels
                 // and then the exit below is not reached.
                 var uxtime = Convert.ToInt32(appSessionWatch.Elapsed.TotalMilliseconds);
 
-                analyticsMgr.SendUserTiming(AnalyticsMgr.SessionTracking.Default,
-                                       AnalyticsMgr.Label.Duration,
+                analyticsMgr.SendUserTiming(AnalyticsMgr.SessionTracking.appSession,
+                                       AnalyticsMgr.Label.BrinoNex,
                                        uxtime);
             }
             System.Environment.Exit(0);
@@ -855,7 +854,7 @@ namespace BrinoNex.ViewModels
             Model.CurrentUser.OnBoardingWatched = true;
             Model.Storage.SaveUserSettings(Model.CurrentUser.ConvertToScUser());
 
-            analyticsMgr.SendScreen(AnalyticsMgr.Screen.ReccFarUserSawID);
+            analyticsMgr.SendScreen(AnalyticsMgr.Screen.onboarding_screen);
             var revm = new CarouselViewModel();
             Show(revm, true, WindowStartupLocation.CenterOwner);
         }

@@ -26,7 +26,7 @@ namespace BrinoNex.ViewModels
 					_model.UiTransparencyChangedInvoke(value);
 					// Each change saves the whole user snapshot at once.
 					_model.Storage.SaveUserSettings(_model.CurrentUser.ConvertToScUser());
-					AnalyticsMgr.getInstance().SendSliderMove(AnalyticsMgr.Label.SETTINGS_TRANSPARENCY);
+					AnalyticsMgr.getInstance().SendSliderMove(AnalyticsMgr.Label.TransparencySlider);
 					RaisePropertyChanged("SettingsTransparency");
 				}
 			}
@@ -39,7 +39,7 @@ namespace BrinoNex.ViewModels
 			{
 				if (OpenAtLogin != value)
 				{
-					analyticsMgr.SendEvent(AnalyticsMgr.Category.BUTTON, AnalyticsMgr.Action.CHECKBOX, AnalyticsMgr.Label.SETTINGS_OPEN_ON_LOGIN, 1);
+					analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.switchClick, AnalyticsMgr.Label.StartAtLogin, 1);
 					// For OpenAtLogin, this assignment writes or deletes the Windows Run registry
 					// entry before the snapshot is saved.
 					_model.CurrentUser.OpenAtLogin = value;
@@ -56,7 +56,7 @@ namespace BrinoNex.ViewModels
 			{
 				if (RememberMe != value)
 				{
-					analyticsMgr.SendEvent(AnalyticsMgr.Category.BUTTON, AnalyticsMgr.Action.CHECKBOX, AnalyticsMgr.Label.SETTINGS_REMEMBER_ME, 1);
+					analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.switchClick, AnalyticsMgr.Label.RememberMe, 1);
 					_model.CurrentUser.RememberMe = value;
 					_model.Storage.SaveUserSettings(_model.CurrentUser.ConvertToScUser());
 					RaisePropertyChanged("RememberMe");

@@ -71,11 +71,11 @@ namespace BrinoNex.Views
                     string pattern = $@"{FBSuccess}#access_token=(?<access_token>.+)&expires_in=(?<expires_in>.+)";
                     Match m = Regex.Match(result, pattern);
                     _viewModel.LoginCommand.Execute(m.Groups["access_token"].Value);
-                    analyticsMgr.SendEvent(AnalyticsMgr.Category.UISection, AnalyticsMgr.Action.Login, AnalyticsMgr.Label.LoginFacebookSuccess);
+                    analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.automatic, AnalyticsMgr.Label.FacebookLoginSuccess);
                 }
                 else
                 {
-                    analyticsMgr.SendEvent(AnalyticsMgr.Category.UISection, AnalyticsMgr.Action.Login, AnalyticsMgr.Label.LoginFacebookCanceled);
+                    analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.automatic, AnalyticsMgr.Label.FacebookLoginFailed);
                 }
 
                 // The window closes on both success and cancel.

@@ -21,7 +21,6 @@ using ContextMenu = System.Windows.Forms.ContextMenu;
 using MenuItem = System.Windows.Forms.MenuItem;
 using NotifyIcon = System.Windows.Forms.NotifyIcon;
 using MessageBox = BrinoNex.Views.MessageBox;
-using BrinoNex.ViewModels.Models;
 using Color = System.Windows.Media.Color;
 using Point = System.Windows.Point;
 using Size = System.Windows.Size;
@@ -111,13 +110,13 @@ namespace BrinoNex.Views
 
             var appName = new MenuItem("Show EvdaBex", (sender, args) =>
             {
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.APP_SETTINGS, AnalyticsMgr.Action.UI, AnalyticsMgr.Label.TRAY_SHOW_EVDABEX);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.mainMenuClick, AnalyticsMgr.Label.BrinoNex);
                 ShowMainWindow();
             });
 
             var refreshProfiles = new MenuItem("Refresh Profiles", (sender, args) =>
             {
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.USER_EVENT, AnalyticsMgr.Action.UI, AnalyticsMgr.Label.TRAY_REFRESH_PROFILES);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.mainMenuClick, AnalyticsMgr.Label.RefreshProfiles);
                 // Only a Ready session reloads. The progress flag goes to InProgress before the
                 // background task and back to End in finally, even when the load throws.
                 if (_viewModel.Model.State == SessionStates.Ready)
@@ -159,8 +158,8 @@ namespace BrinoNex.Views
 
             var preferences = new MenuItem("Preferences", (sender, args) =>
             {
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.APP_SETTINGS, AnalyticsMgr.Action.UI, AnalyticsMgr.Label.TRAY_SHOW_PREFERENCES);
-                analyticsMgr.SendScreen(AnalyticsMgr.Screen.PREFERENCES_SCREEN);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.mainMenuClick, AnalyticsMgr.Label.Preferences);
+                analyticsMgr.SendScreen(AnalyticsMgr.Screen.preferences_screen);
                 // ShowDialog blocks until the dialog closes, so the field is non-null only while
                 // it is open. A second click brings it forward instead of opening another.
                 if (_settingsWindow == null)
@@ -182,7 +181,7 @@ namespace BrinoNex.Views
 
             var logout = new MenuItem("Logout", (sender, args) =>
             {
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.USER_EVENT, AnalyticsMgr.Action.UI, AnalyticsMgr.Label.TRAY_LOGOUT);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.mainMenuClick, AnalyticsMgr.Label.LogOut);
                 _viewModel.Model.Logout(true, false);
             });
 
@@ -217,7 +216,7 @@ namespace BrinoNex.Views
 
             var support = new MenuItem("Contact Support", (sender, args) =>
             {
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.USER_EVENT, AnalyticsMgr.Action.UI, AnalyticsMgr.Label.TRAY_CONTACT_SUPPORT);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.mainMenuClick, AnalyticsMgr.Label.Feedback);
                 var location = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 var logFile = Paths.SCAppDataPath + "\\BrinoNex.log";
 
@@ -265,13 +264,13 @@ namespace BrinoNex.Views
 
             var showLogsFolder = new MenuItem("Show Logs Folder", (sender, args) =>
             {
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.USER_EVENT, AnalyticsMgr.Action.UI, AnalyticsMgr.Label.TRAY_SHOW_LOGS_FOLDER);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.mainMenuClick, AnalyticsMgr.Label.Logs);
                 openLogsFolder();
             });
 
             var helpForUse = new MenuItem("Recommendations for Use", (sender, args) =>
             {
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.USER_EVENT, AnalyticsMgr.Action.UI, AnalyticsMgr.Label.TRAY_SHOW_RECOMMENDATIONS_FOR_USE);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.mainMenuClick, AnalyticsMgr.Label.Onboarding);
                 showRecommendationsForUse();
             });
                 // Captured by the Privacy Policy and Terms lambdas below, which download the icon
@@ -279,7 +278,7 @@ namespace BrinoNex.Views
                 string iconFile = Path.Combine(Paths.SCAppDataPath, "book-icon.png");
             var streamingHelp = new MenuItem("Streaming Help", (sender, args) =>
             {
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.USER_EVENT, AnalyticsMgr.Action.UI, AnalyticsMgr.Label.TRAY_STREAMING_HELP);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.mainMenuClick, AnalyticsMgr.Label.Help);
                 showHelpWindow();
             });
 
@@ -293,7 +292,7 @@ namespace BrinoNex.Views
 
             var updates = new MenuItem("Check for Updates", (sender, args) =>
             {
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.USER_EVENT, AnalyticsMgr.Action.UI, AnalyticsMgr.Label.TRAY_CHECK_UPDATES);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.mainMenuClick, AnalyticsMgr.Label.Update);
                 // A check is not restarted while an update is already Ready or Downloading.
                 if (UpgradeService.Instance.State == UpgradeStates.Ready || UpgradeService.Instance.State == UpgradeStates.Downloading) return;
                 UpgradeService.Instance.CheckForUpdates();
@@ -301,7 +300,7 @@ namespace BrinoNex.Views
 
             var privacy = new MenuItem("Privacy Policy", (sender, args) =>
             {
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.USER_EVENT, AnalyticsMgr.Action.UI, AnalyticsMgr.Label.TRAY_SHOW_PRIVACY);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.mainMenuClick, AnalyticsMgr.Label.PrivacyPolicy);
                 try
                 {
                     String privacyResourcePath = Path.Combine(Paths.SCAppDataPath, "Privacy_Policy.html");
@@ -329,7 +328,7 @@ namespace BrinoNex.Views
 
             var terms = new MenuItem("Terms and Conditions", (sender, args) =>
             {
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.USER_EVENT, AnalyticsMgr.Action.UI, AnalyticsMgr.Label.TRAY_SHOW_TERMS);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.mainMenuClick, AnalyticsMgr.Label.TermsAndConditions);
                 try
                 {
                     String privacyResourcePath = Path.Combine(Paths.SCAppDataPath, "Privacy_Policy.html");
@@ -359,7 +358,7 @@ namespace BrinoNex.Views
 
             var appExit = new MenuItem("Quit", (sender, args) =>
             {
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.USER_EVENT, AnalyticsMgr.Action.UI, AnalyticsMgr.Label.TRAY_QUIT);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.mainMenuClick, AnalyticsMgr.Label.Quit);
                 _viewModel.Model.Logout(false, true);
 
                 Application.Current.Shutdown();
@@ -406,7 +405,7 @@ namespace BrinoNex.Views
 
             if (_carouselViewModel == null)
             {
-                analyticsMgr.SendScreen(AnalyticsMgr.Screen.RECOMMENDATIONS_SCREEN);
+                analyticsMgr.SendScreen(AnalyticsMgr.Screen.onboarding_screen);
                 _carouselViewModel = new ViewModels.CarouselViewModel();
 
                 _viewModel.Show(_carouselViewModel, true, WindowStartupLocation.CenterOwner);
@@ -507,7 +506,7 @@ namespace BrinoNex.Views
         {
             try
             {
-                analyticsMgr.SendEvent(AnalyticsMgr.Category.USER_EVENT, AnalyticsMgr.Action.UI, AnalyticsMgr.Label.TRAY_RUN_SELECT_DEVICES);
+                analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.mainMenuClick, AnalyticsMgr.Label.SelectDevices);
                 Process process = new Process();
                 process.StartInfo = new ProcessStartInfo("SelectDevices.exe");
                 // "runas" asks for elevation. If the user declines, Start throws, and the outer
@@ -961,12 +960,12 @@ namespace BrinoNex.Views
 
         private void Left_OnMouseDown(object sender, MouseButtonEventArgs e)
         {
-            analyticsMgr.SendEvent(AnalyticsMgr.Category.USER_EVENT, AnalyticsMgr.Action.EQ, AnalyticsMgr.Label.SELECTED_LEFT_TAB);
+            analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.switchClick, AnalyticsMgr.Label.Left);
         }
 
         private void Right_OnMouseDown(object sender, MouseButtonEventArgs e)
         {
-            analyticsMgr.SendEvent(AnalyticsMgr.Category.USER_EVENT, AnalyticsMgr.Action.EQ, AnalyticsMgr.Label.SELECTED_RIGHT_TAB);
+            analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.switchClick, AnalyticsMgr.Label.Right);
         }
 
         private void MainWindow_OnMouseDown(object sender, MouseButtonEventArgs e)

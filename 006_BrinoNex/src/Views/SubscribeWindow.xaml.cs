@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Windows;
-using BrinoNex.Common.Models.Profiles;
 
 namespace BrinoNex.Views
 {

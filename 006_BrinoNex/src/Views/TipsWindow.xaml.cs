@@ -25,7 +25,7 @@ namespace BrinoNex.Views
             this.Close();
             if (Application.Current.MainWindow.IsLoaded)
             {
-                AnalyticsMgr.getInstance().SendEvent(AnalyticsMgr.Category.UISection, AnalyticsMgr.Action.Clicked, AnalyticsMgr.Label.OnboardingHowToUse);
+                AnalyticsMgr.getInstance().SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.menuClick, AnalyticsMgr.Label.Onboarding);
                 App.mainWindow.showRecommendationsForUse();
             }
         }
@@ -35,7 +35,7 @@ namespace BrinoNex.Views
             this.Close();
             if (Application.Current.MainWindow.IsLoaded)
             {
-                AnalyticsMgr.getInstance().SendEvent(AnalyticsMgr.Category.UISection, AnalyticsMgr.Action.Clicked, AnalyticsMgr.Label.OnboardingSetupWizard);
+                AnalyticsMgr.getInstance().SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.menuClick, AnalyticsMgr.Label.SetupWizard);
                 App.mainWindow.showSetupWizard();
             }
         }
@@ -45,7 +45,7 @@ namespace BrinoNex.Views
             this.Close();
             if (Application.Current.MainWindow.IsLoaded)
             {
-                AnalyticsMgr.getInstance().SendEvent(AnalyticsMgr.Category.UISection, AnalyticsMgr.Action.Clicked, AnalyticsMgr.Label.OnboardingSelectDevices);
+                AnalyticsMgr.getInstance().SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.menuClick, AnalyticsMgr.Label.SelectDevices);
                 // This passes an empty argument, unlike the "howToUse" and "enableAllBG" runs in
                 // the wizard.
                 MainWindow.RunSelectDevices("");
@@ -57,7 +57,7 @@ namespace BrinoNex.Views
             this.Close();
             if (Application.Current.MainWindow.IsLoaded)
             {
-                AnalyticsMgr.getInstance().SendEvent(AnalyticsMgr.Category.UISection, AnalyticsMgr.Action.Clicked, AnalyticsMgr.Label.OnboardingHelp);
+                AnalyticsMgr.getInstance().SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.menuClick, AnalyticsMgr.Label.Help);
                 App.mainWindow.showHelpWindow();
             }
         }
