@@ -142,6 +142,16 @@ namespace BrinoNex {
 
             mainWindow.Show();
             analyticsMgr.SendScreen(AnalyticsMgr.Screen.main_screen);
+            Services.UpgradeService.Instance.CheckForUpdates();
+
+            // The tray hint is shown until "Got it" is pressed on this machine.
+            if (!Common.Settings.Settings.FirstUser.GotItWatched) {
+                gVm = new ViewModels.GotItViewModel(() => {
+                    Common.Settings.Settings.FirstUser.GotItWatched = true;
+                    mainVm.Model.Storage.SaveUserSettings(Common.Settings.Settings.FirstUser);
+                });
+                new Views.GotItWindow(gVm).Show();
+            }
 
             if (!mainVm.Model.HasCachedCredentials) {
                 Views.LoginChoicesWindow loginWindow = new Views.LoginChoicesWindow(new ViewModels.LoginChoicesViewModel(mainVm.Model));
