@@ -47,12 +47,11 @@ namespace BrinoNex.Tests
             Assert.Contains("\"Users\"", File.ReadAllText(file));
         }
 
-        private static string ConfigureLog(string fileName)
+        private static void ConfigureLog(string fileName)
         {
             var config = new LoggingConfiguration();
             config.AddTarget(new FileTarget("generalTarget") { FileName = fileName });
             LogManager.Configuration = config;
-            return fileName;
         }
 
         [Fact]
