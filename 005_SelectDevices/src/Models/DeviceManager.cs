@@ -36,7 +36,7 @@ namespace SelectDevices.Models
             { "EFX", 7 },
             { "GFX", 2 },
             { "MFX", 6 },
-            { "Offload MFX", 11 },
+            { "Offload MFX", 12 },
         };
 
         /// <summary>The plug-in types a device can take, in the order they are tried.</summary>
@@ -205,7 +205,7 @@ namespace SelectDevices.Models
         public void HowToUseDialog()
         {
             MessageBox.Create(
-                "1. Pick the plug-in type for each playback device you listen with (try MFX first; EFX, GFX or Offload MFX when it has no effect).\n" +
+                "1. Pick the plug-in type for each playback device you listen with (try EFX first; GFX, MFX or Offload MFX when it has no effect).\n" +
                 "2. Press Apply: the audio service restarts with the new settings.\n" +
                 "3. Press the play button to hear the test sound, then move the sliders in EvdaBex; the sound should change.\n" +
                 "4. Tick \"Disable other APOs\" if another sound enhancement on the device interferes.",
