@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using Grpc.Core;
 using System.Threading;
 using IO.Swagger.Model;
 using Newtonsoft.Json.Linq;
@@ -106,10 +107,40 @@ namespace BrinoNex.Tests
             using (var w = new DspWiring())
             using (var apo = new ApoStandIn.ApoStandIn("apo-active", w.ApoPort))
             {
-                apo.Start(TimeSpan.FromMilliseconds(200));
-                Thread.Sleep(1000);
+                apo.MessageOnce();
                 Assert.True(w.Apo.ApoActive);
-                Assert.True(apo.Left.Count > 0);
+                Thread.Sleep(TimeSpan.FromSeconds(5.5));
+                Assert.False(w.Apo.ApoActive);
+            }
+        }
+
+        [Fact]
+        public void AfterStopTheNextConfigurationReachesTheApoAgain()
+        {
+            using (var w = new DspWiring())
+            using (var apo = new ApoStandIn.ApoStandIn("apo-restart", w.ApoPort))
+            {
+                Assert.True(w.Dsp.SwitchDspProcessing());
+                apo.MessageOnce();
+                Assert.Equal(0f, apo.Right[OutputGain]);
+
+                w.Apo.Stop();
+                w.Apo.Stop();
+                Assert.False(w.Apo.ApoActive);
+                Assert.Throws<RpcException>(() => apo.MessageOnce());
+
+                // A login sets the chosen profile's configuration.
+                Assert.True(w.Dsp.Login(ProfileServerFixture.Email, ProfileServerFixture.Password, null).Success);
+                w.Dsp.LoadDspParameters();
+                Assert.True(w.Dsp.SetCurrentDsp(w.Dsp.GetGenericDspParameters().Single(p => p.Name == "Speech")));
+                // The same APO on a fresh channel, as the first has backed off from the refused call.
+                using (var back = new ApoStandIn.ApoStandIn("apo-restart", w.ApoPort))
+                {
+                    back.MessageOnce();
+                    Assert.True(w.Apo.ApoActive);
+                    Assert.True(back.Enabled);
+                    Assert.Equal(3f, back.Right[OutputGain]);
+                }
             }
         }
 

@@ -31,12 +31,17 @@ namespace quavera
 
         private readonly object sync = new object();
         private readonly Dictionary<string, ApoState> apos = new Dictionary<string, ApoState>();
-        private readonly IpcServer server;
+        private IpcServer server;
         private bool enabled;
 
         public GetCurrentConfigurationDelegate GetCurrentConfiguration { get; set; }
 
         public ApoService()
+        {
+            StartServer();
+        }
+
+        private void StartServer()
         {
             server = new IpcServer(AddressSettings.ApoPort, HandleMessage);
             server.Start();
@@ -56,12 +61,13 @@ namespace quavera
 
         /// <summary>
         /// Queues a whole or partial configuration for every known APO, merged with what each has
-        /// not had yet.
+        /// not had yet. After Stop it starts the server again.
         /// </summary>
         public void SetConfigurationForAll(ConfigurationStereo configuration)
         {
             lock (sync)
             {
+                if (server == null) StartServer();
                 enabled = configuration.enabled;
                 foreach (var apo in apos.Values.Where(a => a.HasConfiguration))
                 {
@@ -71,9 +77,20 @@ namespace quavera
             }
         }
 
+        /// <summary>
+        /// Ends processing for the APOs: the server stops and forgets them, so each gets the whole
+        /// configuration when the next one starts it again. A second Stop does nothing.
+        /// </summary>
         public void Stop()
         {
-            server.Stop();
+            IpcServer stopping;
+            lock (sync)
+            {
+                stopping = server;
+                server = null;
+                apos.Clear();
+            }
+            stopping?.Stop();
         }
 
         private Message HandleMessage(string apoId, Message message)

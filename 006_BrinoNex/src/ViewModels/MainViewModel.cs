@@ -781,6 +781,7 @@ namespace BrinoNex.ViewModels
             RaisePropertyChanged("StateSubscribe");
             RaisePropertyChanged("StateReady");
             RaisePropertyChanged("StateReadyOffline");
+            RaisePropertyChanged("StateOffline");
             RaisePropertyChanged("Profiles");
             RaisePropertyChanged("CurrentProfile");
             RaisePropertyChanged("RichPinched");

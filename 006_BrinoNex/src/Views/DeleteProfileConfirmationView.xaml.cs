@@ -13,7 +13,7 @@ namespace BrinoNex.Views
         public DeleteProfileConfirmationView(SessionManager model)
         {
             _model = model;
-            DataContext = model;
+            DataContext = model.CurrentProfile;
             InitializeComponent();
         }
 

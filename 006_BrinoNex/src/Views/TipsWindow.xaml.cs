@@ -62,6 +62,11 @@ namespace BrinoNex.Views
             }
         }
 
+        private void CloseClick(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
         private void WindowMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             this.DragMove();

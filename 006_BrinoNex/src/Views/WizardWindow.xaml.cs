@@ -185,6 +185,11 @@ namespace BrinoNex.Views
             }
         }
 
+        private void Button_Click_Close(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
+
         private void WindowOnClosing(object sender, EventArgs e)
         {
             if (IsPlaying)
