@@ -73,9 +73,10 @@ namespace BrinoNex.Tests
         public void UsageDurationIsMeasuredFromTheLastUsageDurationEvent()
         {
             var mgr = AnalyticsMgr.getInstance();
+            Thread.Sleep(600);
+            Assert.True(mgr.IsUsageDurationValid(10500));
             mgr.SendEvent(AnalyticsMgr.Category.appEvent, AnalyticsMgr.Action.usageDuration, AnalyticsMgr.Label.BrinoNex);
-            Assert.True(mgr.IsUsageDurationValid(10000));
-            Assert.False(mgr.IsUsageDurationValid(70000));
+            Assert.False(mgr.IsUsageDurationValid(10500));
         }
     }
 }

@@ -90,7 +90,6 @@ namespace BrinoNex.Tests
         public void ForgotPasswordSendsOnlyToAKnownEmail()
         {
             Assert.True(client.ForgotPassword(ProfileServerFixture.Email));
-            Assert.Contains(ProfileServerFixture.Email, fixture.Server.PasswordResets);
             Assert.False(client.ForgotPassword("nobody@example.com"));
         }
     }

@@ -9,13 +9,8 @@ namespace Microsoft.AppCenter
 {
     public static class AppCenter
     {
-        public static string AppSecret { get; private set; }
-        public static Type[] Services { get; private set; } = new Type[0];
-
         public static void Start(string appSecret, params Type[] services)
         {
-            AppSecret = appSecret;
-            Services = services;
         }
     }
 }
@@ -33,14 +28,10 @@ namespace Microsoft.AppCenter.Crashes
     {
         public ErrorReport(Exception exception)
         {
-            Id = Guid.NewGuid().ToString();
             Exception = exception;
-            AppErrorTime = DateTimeOffset.Now;
         }
 
-        public string Id { get; }
         public Exception Exception { get; }
-        public DateTimeOffset AppErrorTime { get; }
     }
 
     public class ErrorAttachmentLog
@@ -68,7 +59,7 @@ namespace Microsoft.AppCenter.Crashes
         {
             var report = new ErrorReport(exception);
             var attachments = GetErrorAttachments?.Invoke(report)?.Where(a => a != null).ToList() ?? new List<ErrorAttachmentLog>();
-            var text = $"AppCenter error report {report.Id} at {report.AppErrorTime:o}{Environment.NewLine}{exception}";
+            var text = $"AppCenter error report{Environment.NewLine}{exception}";
             foreach (var attachment in attachments)
             {
                 text += $"{Environment.NewLine}--- attachment {attachment.FileName} ({attachment.ContentType}){Environment.NewLine}{attachment.Text}";

@@ -35,12 +35,6 @@ namespace GoogleAnalyticsTracker.Core
     {
         public string SessionId { get; } = Guid.NewGuid().ToString();
     }
-
-    public class TrackingResult
-    {
-        public bool Success { get; set; }
-        public string Url { get; set; }
-    }
 }
 
 namespace GoogleAnalyticsTracker.Core.TrackerParameters
@@ -156,7 +150,6 @@ namespace GoogleAnalyticsTracker.Simple
         private readonly string trackingAccount;
         private readonly IAnalyticsSession session;
         private readonly ITrackerEnvironment environment;
-        private bool disposed;
 
         public SimpleTracker(string trackingAccount, IAnalyticsSession analyticsSession, ITrackerEnvironment trackerEnvironment)
         {
@@ -165,12 +158,8 @@ namespace GoogleAnalyticsTracker.Simple
             environment = trackerEnvironment;
         }
 
-        public Task<Core.TrackingResult> TrackAsync(IGeneralParameters parameters)
+        public Task TrackAsync(IGeneralParameters parameters)
         {
-            if (disposed)
-            {
-                throw new ObjectDisposedException(nameof(SimpleTracker));
-            }
             var hit = new Dictionary<string, string> { { "v", "1" }, { "tid", trackingAccount } };
             foreach (var p in parameters.Parameters())
             {
@@ -179,12 +168,11 @@ namespace GoogleAnalyticsTracker.Simple
             var line = string.Join("&", hit.Where(p => !string.IsNullOrEmpty(p.Value))
                 .Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value)));
             Trace.WriteLine(line, "GoogleAnalyticsTracker " + environment.OsPlatform + " " + session.SessionId);
-            return Task.FromResult(new Core.TrackingResult { Success = true, Url = line });
+            return Task.CompletedTask;
         }
 
         public void Dispose()
         {
-            disposed = true;
         }
     }
 }

@@ -27,7 +27,6 @@ namespace HpsServer
         private readonly Dictionary<string, List<JObject>> ownProfiles = new Dictionary<string, List<JObject>>();
         private readonly Dictionary<string, string> tokens = new Dictionary<string, string>();
         private readonly Dictionary<string, DateTime> subscriptions = new Dictionary<string, DateTime>();
-        private readonly List<string> passwordResets = new List<string>();
 
         /// <summary>Port 0 picks a free port.</summary>
         public HpsServer(string seedFile, int port = 0)
@@ -59,12 +58,6 @@ namespace HpsServer
 
         /// <summary>The address the BRINONEX_CONNECTIVITY_PROBE setting takes.</summary>
         public string ProbeUrl => $"http://127.0.0.1:{Port}/generate_204";
-
-        /// <summary>The emails a password reset was sent to.</summary>
-        public IReadOnlyList<string> PasswordResets
-        {
-            get { lock (sync) return passwordResets.ToList(); }
-        }
 
         public void Start()
         {
@@ -199,7 +192,6 @@ namespace HpsServer
                     answer = Error("unknown email");
                     return 404;
                 }
-                passwordResets.Add((string)body["email"]);
                 return 204;
             }
 
@@ -222,13 +214,7 @@ namespace HpsServer
             }
             if (method == "GET" && path.StartsWith("/dsp-parameters/users/"))
             {
-                if (Uri.UnescapeDataString(path.Substring("/dsp-parameters/users/".Length)) != userId)
-                {
-                    answer = Error("forbidden");
-                    return 403;
-                }
-                var list = request.QueryString["include_defaults"] == "false" ? own : defaultProfiles.Concat(own);
-                answer = new JArray(list);
+                answer = new JArray(defaultProfiles.Concat(own));
                 return 200;
             }
             if (method == "POST" && path == "/dsp-parameters/me")

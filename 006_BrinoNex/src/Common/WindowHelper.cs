@@ -34,16 +34,10 @@ namespace BrinoNex.Common
         /// </summary>
         public static void ShowTrayWindow()
         {
-            try
+            var overflow = FindWindow("NotifyIconOverflowWindow", null);
+            if (overflow != IntPtr.Zero)
             {
-                var overflow = FindWindow("NotifyIconOverflowWindow", null);
-                if (overflow != IntPtr.Zero)
-                {
-                    ShowWindow(overflow, SW_SHOW);
-                }
-            }
-            catch (DllNotFoundException)
-            {
+                ShowWindow(overflow, SW_SHOW);
             }
         }
 

@@ -22,16 +22,10 @@ namespace BrinoNex.Common.Util
 
         public static void CloseOnscreenKeyboard()
         {
-            try
+            var keyboard = FindWindow("IPTip_Main_Window", null);
+            if (keyboard != IntPtr.Zero)
             {
-                var keyboard = FindWindow("IPTip_Main_Window", null);
-                if (keyboard != IntPtr.Zero)
-                {
-                    PostMessage(keyboard, WM_SYSCOMMAND, (IntPtr)SC_CLOSE, IntPtr.Zero);
-                }
-            }
-            catch (DllNotFoundException)
-            {
+                PostMessage(keyboard, WM_SYSCOMMAND, (IntPtr)SC_CLOSE, IntPtr.Zero);
             }
         }
 
