@@ -27,13 +27,17 @@ namespace BrinoNex.Tests
             Assert.False(wrong.Success);
             Assert.Equal("Invalid credentials.", wrong.ErrorMessageText);
 
+            Assert.True(client.Login(ProfileServerFixture.Email, ProfileServerFixture.Password, null).Success);
+            Assert.Equal("Demo", client.GetCurrentUser().FirstName);
+
+            // A second login without ClearUserData signs in and sends the new user's token.
             Assert.True(client.Login(null, null, ProfileServerFixture.FbToken).Success);
             Assert.Equal("fb-user@example.com", client.GetCurrentUser().Email);
+            fixture.Server.MakePaid("fb-user@example.com", DateTime.UtcNow.AddDays(30));
+            Assert.True(client.CheckSubscription());
 
             client.ClearUserData();
             Assert.Null(client.GetCurrentUser());
-            Assert.True(client.Login(ProfileServerFixture.Email, ProfileServerFixture.Password, null).Success);
-            Assert.Equal("Demo", client.GetCurrentUser().FirstName);
         }
 
         [Fact]

@@ -51,12 +51,9 @@ namespace melberel
             {
                 var response = api_instance.LoginUser(request);
                 currentUser = response.User;
-                // ApiKey and ApiKeyPrefix are dictionaries, so Add throws if "Authorization" is
-                // already present; a second Login without ClearUserData in between lands in the
-                // catch and reports "Unable to login" even though the server accepted the
-                // credentials.
-                Configuration.Default.ApiKey.Add("Authorization", response.Token);
-                Configuration.Default.ApiKeyPrefix.Add("Authorization", "Bearer");
+                // Set, not added, so a second Login without ClearUserData replaces the old token.
+                Configuration.Default.ApiKey["Authorization"] = response.Token;
+                Configuration.Default.ApiKeyPrefix["Authorization"] = "Bearer";
                 logger.Debug("Successfully logged in to HPS as: " + user_name);
                 return new ActionResult(true, "", "");
             }
