@@ -143,14 +143,14 @@ namespace SelectDevices
         {
             _model = model;
 
-            // Playback is stopped and the player is dropped before applying, so the old player is
-            // not holding the device during the change. A fresh player is then built.
-            ApplyCommand = new Command(o =>
+            // Playback is stopped and the player is closed before applying, so the old player is
+            // not holding the device during the change. A fresh player is built once it is done.
+            ApplyCommand = new Command(async o =>
             {
                 stopPlayback();
-                mediaPlayer = null;
+                mediaPlayer.Close();
 
-                _model.ApplyButton_ClickAsync();
+                await _model.ApplyButton_ClickAsync();
 
                 // Reinstantiate new media player so it picks up new APO settings
                 setupMediaPlayer();
@@ -228,7 +228,7 @@ namespace SelectDevices
             }
             else
             {
-                Mouse.OverrideCursor = Cursors.Arrow;
+                Mouse.OverrideCursor = null;
             }
         }
 
