@@ -109,15 +109,16 @@ namespace BrinoNex {
             // running instance's PipeServer reads the byte and maps it through EPipeCommands.
             if (processes.Length > 1) {
                 logger.Debug("Terminate application since another BrinoNex instance is running already...");
-                NamedPipeClientStream pipeClient = new NamedPipeClientStream(PipeName);
-                try {
-                    // Waits at most 1000 ms. On timeout this launch still shuts down without
-                    // reaching the other instance.
-                    pipeClient.Connect(1000);
-                    pipeClient.WriteByte(1);
-                    logger.Debug("Sent Show Window pipe message to the other BrinoNex instance");
-                } catch (TimeoutException) {
-                    logger.Error("No Pipe Server has been found for the other BrinoNex instance!");
+                using (NamedPipeClientStream pipeClient = new NamedPipeClientStream(PipeName)) {
+                    try {
+                        // Waits at most 1000 ms. On timeout this launch still shuts down without
+                        // reaching the other instance.
+                        pipeClient.Connect(1000);
+                        pipeClient.WriteByte(1);
+                        logger.Debug("Sent Show Window pipe message to the other BrinoNex instance");
+                    } catch (TimeoutException) {
+                        logger.Error("No Pipe Server has been found for the other BrinoNex instance!");
+                    }
                 }
                 Application.Current.Shutdown();
                 return;

@@ -57,7 +57,7 @@ namespace BrinoNex.Models
 		private SliderController sliderController;
 
 		internal readonly SettingsStorage Storage = new SettingsStorage("");
-        private readonly Timer _apoActiveCheckTimer = new Timer();
+        private readonly DispatcherTimer _apoActiveCheckTimer = new DispatcherTimer();
 
         public User CurrentUser = new User();
 
@@ -116,8 +116,9 @@ namespace BrinoNex.Models
 			};
 			autoReloginTimer.Interval = TimeSpan.FromHours(72);
 			
-			_apoActiveCheckTimer.Elapsed += new ElapsedEventHandler(ApoActiveCheckTimeout);
-            _apoActiveCheckTimer.Interval = 5000;
+			// A dispatcher timer, so the check, its logins and dialogs run on the UI thread, one at a time.
+			_apoActiveCheckTimer.Tick += ApoActiveCheckTimeout;
+            _apoActiveCheckTimer.Interval = TimeSpan.FromMilliseconds(5000);
             
             if (!Utils.HaveInternet())
             {
@@ -187,6 +188,7 @@ namespace BrinoNex.Models
                         analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.automatic,
                                 AnalyticsMgr.Label.AddProfileSuccess, value: 1);
                         found = true;
+                        break;
                     }
                 }
                 logger.Debug("AddProfile was successfull. Name: " + newProfile.Name + " ID: " + newProfile.Id.ToString());
@@ -383,6 +385,7 @@ namespace BrinoNex.Models
             else
             {
                 this.Logout(false, true);
+                return;
             }
 
             OnStateChanged?.Invoke();
@@ -396,7 +399,7 @@ namespace BrinoNex.Models
                     });
                 messageBox.ShowDialog();
             }
-            _apoActiveCheckTimer.Enabled = true;
+            _apoActiveCheckTimer.IsEnabled = true;
         }
 
         public ActionResult Login(string login, string password, string fbToken, bool rememberMe)
@@ -445,6 +448,7 @@ namespace BrinoNex.Models
             else if (this.State == SessionStates.Ready)
             {
                 this.State = SessionStates.Offline;
+                OnStateChanged?.Invoke();
                 return true;
             }
             else
@@ -471,14 +475,14 @@ namespace BrinoNex.Models
                             messageBox.ShowDialog();
                         }
 
-                        _apoActiveCheckTimer.Enabled = true;
+                        _apoActiveCheckTimer.IsEnabled = true;
                         return true;
                     }
 
                 case SessionStates.Subscribe:
                     {
                         dspService.SwitchDspProcessing(false);
-                        _apoActiveCheckTimer.Enabled = false;
+                        _apoActiveCheckTimer.IsEnabled = false;
                         break;
                     }
             }
@@ -536,9 +540,9 @@ namespace BrinoNex.Models
             }
         }
 
-        private void ApoActiveCheckTimeout(object source, ElapsedEventArgs e)
+        private void ApoActiveCheckTimeout(object source, EventArgs e)
         {
-            if (!_apoActiveCheckTimer.Enabled || apoService == null)
+            if (!_apoActiveCheckTimer.IsEnabled || apoService == null)
                 return;
 
             setIsAudioProcessed(apoService.ApoActive);
@@ -618,7 +622,7 @@ namespace BrinoNex.Models
         {
             logger.Debug("Logout is performed in State: " + State.ToString() + " with eraseSettings: " + eraseSettings.ToString() + " stopProcessing: " + stopProcessingService.ToString());
             eraseSettings = eraseSettings || !CurrentUser.RememberMe;
-            _apoActiveCheckTimer.Enabled = false;
+            _apoActiveCheckTimer.IsEnabled = false;
             setIsAudioProcessed(false);
             if (dspService == null)
                 {

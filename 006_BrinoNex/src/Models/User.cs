@@ -64,25 +64,29 @@ namespace BrinoNex.Models
 			{
 				// OpenAtLogin has no backing field. It is true only when the Run value equals the
 				// current executable path, so a moved executable reads as false.
-				RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", false);
-				object result = rk.GetValue(AppName);
-				if (result != null && result.Equals(System.Windows.Forms.Application.ExecutablePath))
+				using (RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", false))
 				{
-					return true;
+					object result = rk.GetValue(AppName);
+					if (result != null && result.Equals(System.Windows.Forms.Application.ExecutablePath))
+					{
+						return true;
+					}
 				}
 				return false;
 			}
 			set
 			{
-				RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
-				if (value)
+				using (RegistryKey rk = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true))
 				{
-					rk.SetValue(AppName, System.Windows.Forms.Application.ExecutablePath);
-				}
-				else
-				{
-					// Passing false means no exception is thrown when the value is absent.
-					rk.DeleteValue(AppName, false);
+					if (value)
+					{
+						rk.SetValue(AppName, System.Windows.Forms.Application.ExecutablePath);
+					}
+					else
+					{
+						// Passing false means no exception is thrown when the value is absent.
+						rk.DeleteValue(AppName, false);
+					}
 				}
 
 				OpenAtLoginChanged?.Invoke(value);

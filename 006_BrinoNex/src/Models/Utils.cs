@@ -27,6 +27,7 @@ namespace BrinoNex.Models
             HttpWebResponse resp = (HttpWebResponse)req.GetResponse(); 
             string responseText = string.Empty;
 
+            using (resp)
             if (resp.StatusCode == HttpStatusCode.OK)
             {
                 var receiveStream = resp.GetResponseStream();
@@ -57,6 +58,7 @@ namespace BrinoNex.Models
             var request = WebRequest.Create(urlAddress);
             var resp = (HttpWebResponse)request.GetResponse();
 
+            using (resp)
             if (resp.StatusCode == HttpStatusCode.OK)
             {
                 using (var responseStream = resp.GetResponseStream())

@@ -66,12 +66,12 @@ namespace BrinoNex.ViewModels
                     analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.buttonClick, AnalyticsMgr.Label.CreateAccount);
                     var win = new NeedAccountWindow
                     {
-                        Top = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height / 2
+                        Top = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height / (4 * Common.WindowHelper.DPI_Y)
                     };
                     // This reads win.Width, so it must come after construction. On a 1920-wide
-                    // screen with a 600-wide window, Left is 660. Top puts the top edge at
-                    // mid-height.
-                    win.Left = (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width - win.Width) / 2;
+                    // screen at scale 1 with a 600-wide window, Left is 660. Top puts the top edge
+                    // a quarter of the way down, as the login window's account prompt does.
+                    win.Left = (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width / Common.WindowHelper.DPI_X - win.Width) / 2;
                     win.ShowDialog();
                 });
                 couldNotLogIn.ShowDialog();

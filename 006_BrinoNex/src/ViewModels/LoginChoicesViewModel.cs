@@ -64,11 +64,11 @@ namespace BrinoNex.ViewModels
                 analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.buttonClick, AnalyticsMgr.Label.CreateAccount);
                 var win = new NeedAccountWindow
                 {
-                    Top = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height / 2
+                    Top = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height / (4 * Common.WindowHelper.DPI_Y)
                 };
-                // The window is centred horizontally on the primary screen. On a 1920 by 1080
-                // screen with a 600-wide window, Left is 660 and Top is 540.
-                win.Left = (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width - win.Width) / 2;
+                // The window is centred horizontally on the primary screen, in WPF units. On a 1920
+                // by 1080 screen at scale 1.5 with a 600-wide window, Left is 340 and Top is 180.
+                win.Left = (System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width / Common.WindowHelper.DPI_X - win.Width) / 2;
                 win.ShowDialog();
             });
         }

@@ -39,6 +39,7 @@ namespace BrinoNex.ViewModels
         /// audio service restarts, and it stays null if it could not be found.
         /// </summary>
         public MMDevice _defaultDevice;
+        private readonly object _defaultDeviceLock = new object();
 
         public ICommand ShowHelpCommand { get; }
 
@@ -730,16 +731,23 @@ namespace BrinoNex.ViewModels
                     logger.Error("Failed tryUpdatingVolumeControls: AudioService is not yet Running");
                     return null;
                 }
-                // Detaches from the old device before it is replaced, so only the current device
-                // updates the cache.
-                if (_defaultDevice != null)
+                // The service-restart worker and the device-change notification both get here, so
+                // one replaces the device at a time.
+                lock (_defaultDeviceLock)
                 {
-                    _defaultDevice.AudioEndpointVolume.OnVolumeNotification -= _model_OnVolumeNotification;
+                    // Detaches from the old device and releases it before it is replaced, so only
+                    // the current device updates the cache.
+                    if (_defaultDevice != null)
+                    {
+                        _defaultDevice.AudioEndpointVolume.OnVolumeNotification -= _model_OnVolumeNotification;
+                        _defaultDevice.Dispose();
+                        _defaultDevice = null;
+                    }
+                    _defaultDevice = devicesNotificationClient.DeviceEnum.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
+                    // Seeds the cache from the new device, so the slider matches the real level.
+                    mSystemVolume = _defaultDevice.AudioEndpointVolume.MasterVolumeLevelScalar;
+                    _defaultDevice.AudioEndpointVolume.OnVolumeNotification += _model_OnVolumeNotification;
                 }
-                _defaultDevice = devicesNotificationClient.DeviceEnum.GetDefaultAudioEndpoint(DataFlow.Render, Role.Multimedia);
-                // Seeds the cache from the new device, so the slider matches the real level.
-                mSystemVolume = _defaultDevice.AudioEndpointVolume.MasterVolumeLevelScalar;
-                _defaultDevice.AudioEndpointVolume.OnVolumeNotification += _model_OnVolumeNotification;
                 return true;
             }
             catch (Exception exc)
