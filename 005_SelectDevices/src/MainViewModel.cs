@@ -16,10 +16,9 @@ namespace SelectDevices
     public class MainViewModel : PropertyChangedBase
     {
         /// <summary>
-        /// The path is based on the current working directory, not the executable's folder, so
-        /// launching from elsewhere changes which file is opened.
+        /// The test sound beside the executable, wherever the process was started from.
         /// </summary>
-        private Uri testAudioUri = new Uri(Environment.CurrentDirectory + @"\Sounds\test_audio.mp3");
+        private Uri testAudioUri = new Uri(AppDomain.CurrentDomain.BaseDirectory + @"Sounds\test_audio.mp3");
 
         private readonly DeviceManager _model;
 

@@ -50,13 +50,13 @@ namespace BrinoNex.Views
                     {
                         if (args.Uri.OriginalString.Contains("access_token"))
                         {
-                            // Only the first matching navigation may complete tcs; SetResult
-                            // throws if it is called again.
-                            tcs.SetResult(args.Uri.ToString());
+                            // Only the first matching navigation completes tcs; later ones
+                            // are ignored.
+                            tcs.TrySetResult(args.Uri.ToString());
                         }
                         if (args.Uri.OriginalString.Contains("error=access_denied"))
                         {
-                            tcs.SetResult(null);
+                            tcs.TrySetResult(null);
                         }
                     }
                 };

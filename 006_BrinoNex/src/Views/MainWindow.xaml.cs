@@ -129,8 +129,9 @@ namespace BrinoNex.Views
                         {
                             _viewModel.Model.CheckSubscriptionAndLoad(true);
                         }
-                        catch (Exception)
+                        catch (Exception exc)
                         {
+                            logger.Error(exc, "Failed to refresh profiles");
                         }
                         finally
                         {
@@ -1014,7 +1015,7 @@ namespace BrinoNex.Views
 
         public void Browser_OnLoadCompleted(object sender, NavigationEventArgs e)
         {
-            var wb = sender as System.Windows.Forms.WebBrowser;
+            var wb = sender as System.Windows.Controls.WebBrowser;
 
             if ((wb == null) || (wb.Document == null)) return;
 

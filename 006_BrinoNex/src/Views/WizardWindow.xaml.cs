@@ -23,10 +23,9 @@ namespace BrinoNex.Views
         private int previousBoostLeftValue;
         private int previousBoostRightValue;
         /// <summary>
-        /// This path is resolved against the process working directory when the window is built,
-        /// not against the executable's folder.
+        /// The test sound beside the executable, wherever the process was started from.
         /// </summary>
-        private Uri testAudioUri = new Uri($@"{Environment.CurrentDirectory}\Sounds\test_audio.mp3");
+        private Uri testAudioUri = new Uri($@"{AppDomain.CurrentDomain.BaseDirectory}Sounds\test_audio.mp3");
         private DispatcherTimer playbackTimer = new DispatcherTimer();
         private int deltaValue;
         private bool leftGotToBottom;
@@ -60,7 +59,7 @@ namespace BrinoNex.Views
         /// </summary>
         public void updateWithResult(bool enableProcessingResult)
         {
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
 
             processingEnabled = enableProcessingResult;
 
@@ -197,8 +196,9 @@ namespace BrinoNex.Views
                 stopPlayback();
                 resetSliders();
             }
+            mediaPlayer.Close();
             // Closing during step 2 would otherwise leave the wait cursor set by step 1.
-            Mouse.OverrideCursor = Cursors.Arrow;
+            Mouse.OverrideCursor = null;
             closed = true;
         }
 
@@ -215,6 +215,7 @@ namespace BrinoNex.Views
 
         private void setupMediaPlayer()
         {
+            mediaPlayer?.Close();
             mediaPlayer = new MediaPlayer();
             mediaPlayer.Open(testAudioUri);
             // The player stops and the sliders return to the saved values. The user can still

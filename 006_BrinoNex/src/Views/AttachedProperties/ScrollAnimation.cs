@@ -13,11 +13,6 @@ namespace BrinoNex.Views.AttachedProperties
     public static class ScrollAnimation
     {
         /// <summary>
-        /// Animations always target the scroller of the most recently loaded ListBox. A detached
-        /// viewer stands in until then, so the target is never null.
-        /// </summary>
-        private static ScrollViewer _listBoxScroller= new ScrollViewer();
-        /// <summary>
         /// ScrollViewer.HorizontalOffset is read-only, so this animatable property stands in for it
         /// and its callback forwards each value to ScrollToHorizontalOffset.
         /// </summary>
@@ -69,8 +64,13 @@ namespace BrinoNex.Views.AttachedProperties
         private static void OnIsEnabledChanged(DependencyObject sender, DependencyPropertyChangedEventArgs e)
         {
             // The scroller is looked up on Loaded because the template is not applied before then.
-            // Any change, including to false, subscribes.
-            if ((sender is ListBox myListBox)) myListBox.Loaded += listboxLoaded;
+            // True subscribes; false detaches the behaviour.
+            if (!(sender is ListBox myListBox)) return;
+            myListBox.Loaded -= listboxLoaded;
+            myListBox.SelectionChanged -= ListBoxSelectionChanged;
+            myListBox.Loaded -= ListBoxLoaded;
+            myListBox.LayoutUpdated -= ListBoxLayoutUpdated;
+            if ((bool)e.NewValue) myListBox.Loaded += listboxLoaded;
         }
  
         private static void AnimateScroll(ScrollViewer scrollViewer, double ToValue)
@@ -101,16 +101,15 @@ namespace BrinoNex.Views.AttachedProperties
                 if (!(listBox.ItemContainerGenerator.ContainerFromItem(listBox.Items[i]) is ListBoxItem item)) continue;
                 xPos = xPos + item.ActualWidth;
             }
-            AnimateScroll(_listBoxScroller ,xPos);
+            AnimateScroll(Scroller(listBox), xPos);
         }
  
         private static void listboxLoaded(object sender, RoutedEventArgs e)
         {
             if (!(sender is ListBox listBox)) return;
-            // This assumes the ListBox template's root is a Border whose first child is the
-            // ScrollViewer; any other shape makes the cast throw.
-            _listBoxScroller =(ScrollViewer) VisualTreeHelper.GetChild((Border)VisualTreeHelper.GetChild(listBox, 0), 0);
-            SetTimeDuration(_listBoxScroller, new TimeSpan(0, 0, 0, 0, 200));
+            // Once per ListBox: the handlers below stay when it is unloaded and loaded again.
+            listBox.Loaded -= listboxLoaded;
+            SetTimeDuration(Scroller(listBox), new TimeSpan(0, 0, 0, 0, 200));
 
             listBox.SelectionChanged += ListBoxSelectionChanged;
             listBox.Loaded += ListBoxLoaded;
@@ -118,6 +117,12 @@ namespace BrinoNex.Views.AttachedProperties
             // storyboard.
             listBox.LayoutUpdated += ListBoxLayoutUpdated;
         }
+
+        /// <summary>
+        /// The ListBox's own scroller. This assumes the ListBox template's root is a Border whose
+        /// first child is the ScrollViewer; any other shape makes the cast throw.
+        /// </summary>
+        private static ScrollViewer Scroller(ListBox listBox) => (ScrollViewer)VisualTreeHelper.GetChild((Border)VisualTreeHelper.GetChild(listBox, 0), 0);
 
         private static void ListBoxLayoutUpdated(object sender, EventArgs e) => UpdateScrollPosition(sender);
 

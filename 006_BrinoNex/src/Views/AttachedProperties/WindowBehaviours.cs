@@ -132,10 +132,9 @@ namespace BrinoNex.Views.AttachedProperties
                         viewModel.NormalWidth = window.Width;
                         viewModel.IsMaximized = true;
                         // Only the horizontal extent and Left change, and WindowState is left
-                        // alone. Example: a work area whose right edge is 1920 gives Left 0 and
-                        // Width 1920.
-                        window.Width = SystemParameters.WorkArea.Right;
-                        window.Left = 0;
+                        // alone. Example: a work area from 60 to 1920 gives Left 60 and Width 1860.
+                        window.Width = SystemParameters.WorkArea.Width;
+                        window.Left = SystemParameters.WorkArea.Left;
                     }
                     else
                     {
