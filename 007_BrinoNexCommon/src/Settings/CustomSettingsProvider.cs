@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -215,7 +216,8 @@ namespace BrinoNex.Common.Settings
                 else
                 {
                     value.SerializedValue = setting.DefaultValue;
-                    value.PropertyValue = Convert.ChangeType(setting.DefaultValue, type ?? throw new InvalidOperationException());
+                    // A default is written culture-invariant, so it is read the same way.
+                    value.PropertyValue = Convert.ChangeType(setting.DefaultValue, type ?? throw new InvalidOperationException(), CultureInfo.InvariantCulture);
                 }
 
                 values.Add(value);

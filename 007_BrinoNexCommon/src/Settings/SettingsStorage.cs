@@ -57,7 +57,8 @@ namespace BrinoNex.Common.Settings
                     
                 }
 
-                if (_settings == null)
+                // As below: a default file with null lists seeds nothing.
+                if (_settings == null || _settings.Users == null || _settings.Devices == null)
                 {
                     _settings = new Settings();
                 }
