@@ -159,6 +159,8 @@ namespace BrinoNex.Tests
                 var saved = w.Dsp.UploadDspParameters("Louder left");
 
                 Assert.Equal("Louder left", saved.Name);
+                Assert.Equal("sc_manual", saved.OptimizationAlgorithmId);
+                Assert.Equal(OutputGain, w.Dsp.GetCurrentConfiguration().ParametersLeft[OutputGain].name);
                 var parameters = (JObject)saved.Parameters;
                 Assert.Equal(10f, parameters["leftchannel-output-gain-left"].Value<float>());
                 Assert.Equal(0f, parameters["rightchannel-output-gain-right"].Value<float>());
@@ -212,6 +214,11 @@ namespace BrinoNex.Tests
                     var offline = new quavera.DspParametersService();
                     offline.LoadDspParameters();
                     Assert.Equal(names, offline.GetGenericDspParameters().Select(p => p.Name));
+
+                    quavera.Properties.Settings.Default.cipherParams = "";
+                    offline = new quavera.DspParametersService();
+                    offline.LoadDspParameters();
+                    Assert.Empty(offline.GetGenericDspParameters());
 
                     var entropy = new byte[20];
                     var cipher = ProtectedData.Protect(Encoding.UTF8.GetBytes(DateTime.Now.AddDays(-4).ToLongDateString()), entropy, DataProtectionScope.CurrentUser);

@@ -572,7 +572,7 @@ namespace quavera
           if (DateTime.Now - lastLogin < TimeSpan.FromHours(72))
           {
             logger.Debug("Check saved DSP parameters");
-            dspParameters = restoreDSPParameters();
+            dspParameters = restoreDSPParameters() ?? new List<GenericDspParameters>();
           }
           else
           {
@@ -581,8 +581,7 @@ namespace quavera
           }
         }
 
-        // dspParameters is left null or empty; the current selection and configuration are not
-        // touched.
+        // dspParameters is left empty; the current selection and configuration are not touched.
         if (dspParameters == null || dspParameters.Count == 0)
         {
           logger.Error("No DSP parameters for user: " + GetCurrentUser());
@@ -723,7 +722,7 @@ namespace quavera
       GenericDspParameters model = new GenericDspParameters(
          currentDspParameters.Type,
          "fb_comp_stereo",
-         "fb_comp_stereo",
+         currentDspParameters.OptimizationAlgorithmId,
          name,
          currentDspParameters.Parameters);
       JObject paramList = new JObject();
@@ -741,8 +740,8 @@ namespace quavera
           // Every name in the configuration has to be a mono name in this table; an unknown one
           // throws KeyNotFoundException and the upload stops.
           newName = mono_to_stereo_left_parameters[entry.Key];
-          entry.Value.name = newName;
-          newConfig.Add(newName, entry.Value);
+          // A copy carries the server name, so the live configuration keeps its mono names.
+          newConfig.Add(newName, new Parameter(entry.Value.channel, newName, entry.Value.value));
         }
         foreach (var entry in current_configuration.ParametersRight)
         {
@@ -751,8 +750,7 @@ namespace quavera
           // "/fbcomp/gain/filterbank/freq1" gives "/fbcomp/leftchannel/gain/0/left/band/gain" and
           // then "/fbcomp/rightchannel/gain/0/right/band/gain".
           newName = mono_to_stereo_left_parameters[entry.Key].Replace("left", "right");
-          entry.Value.name = newName;
-          newConfig.Add(newName, entry.Value);
+          newConfig.Add(newName, new Parameter(entry.Value.channel, newName, entry.Value.value));
         }
       }
       finally
