@@ -237,6 +237,8 @@ namespace analytics
             return instance;
         }
         private bool _sendEvents = true;
+        /// <summary>Counts SuppressEvents calls, so a resume only ends the suppression it followed.</summary>
+        private int _suppressions;
         private int _sendSliderDelay = 500;
         /// <summary>
         /// Initialised to construction time, so the first usage-duration check measures from
@@ -317,17 +319,20 @@ namespace analytics
         {
             // Takes effect at once. Events and screen views sent after this return without
             // tracking anything.
+            _suppressions++;
             _sendEvents = false;
         }
         public void AllowSendingEvents()
         {
+            var suppression = _suppressions;
             Thread thread = new Thread(() =>
             {
                 // Events stay suppressed for one slider delay after resuming. Anything sent in
                 // those 500 ms is still discarded, including a slider report that is already
-                // waiting.
+                // waiting. A suppression in the meantime keeps them suppressed.
                 Thread.Sleep(_sendSliderDelay);
-                _sendEvents = true;
+                if (suppression == _suppressions)
+                    _sendEvents = true;
             });
             thread.Start();
         }
