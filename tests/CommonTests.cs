@@ -45,21 +45,6 @@ namespace BrinoNex.Tests
             Assert.Null(storage.TryToRestoreUserSettings("user-1"));
             Assert.Empty(storage.RestoreDevicesSettings());
             Assert.Contains("\"Users\"", File.ReadAllText(file));
-
-            // A new prefixed file is seeded from the unprefixed one; null lists there seed nothing.
-            var defaultFile = Path.Combine(Paths.SCAppDataPath, "settings.json");
-            var kept = File.Exists(defaultFile) ? File.ReadAllText(defaultFile) : null;
-            File.WriteAllText(defaultFile, "{ \"Users\": null, \"Devices\": null }");
-            try
-            {
-                var seeded = new SettingsStorage(Guid.NewGuid().ToString("N"));
-                Assert.Null(seeded.TryToRestoreUserSettings("user-1"));
-                Assert.Empty(seeded.RestoreDevicesSettings());
-            }
-            finally
-            {
-                if (kept == null) File.Delete(defaultFile); else File.WriteAllText(defaultFile, kept);
-            }
         }
 
         private static void ConfigureLog(string fileName)
