@@ -29,7 +29,7 @@ namespace quavera
         private AggregatedSlider vowels_right;
         private AggregatedSlider consonants_left;
         private AggregatedSlider consonants_right;
-        private AggregatedSlider sharp_muffleds_left;
+        private AggregatedSlider sharp_muffled_left;
         private AggregatedSlider sharp_muffled_right;
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace quavera
                 vowels_right.UpdateConfigurationParameters = value;
                 consonants_left.UpdateConfigurationParameters = value;
                 consonants_right.UpdateConfigurationParameters = value;
-                sharp_muffleds_left.UpdateConfigurationParameters = value;
+                sharp_muffled_left.UpdateConfigurationParameters = value;
                 sharp_muffled_right.UpdateConfigurationParameters = value;
             }
         }
@@ -74,7 +74,7 @@ namespace quavera
                 vowels_right.UpdateConfigurationParameter = value;
                 consonants_left.UpdateConfigurationParameter = value;
                 consonants_right.UpdateConfigurationParameter = value;
-                sharp_muffleds_left.UpdateConfigurationParameter = value;
+                sharp_muffled_left.UpdateConfigurationParameter = value;
                 sharp_muffled_right.UpdateConfigurationParameter = value;
             }
         }
@@ -89,7 +89,7 @@ namespace quavera
         public SetUiValueDelegate SetVowelsUiValue { set { vowels_left.SetUiValue = value; vowels_right.SetUiValue = value; } }
         public SetUiValueDelegate SetConsonantsUiValue { set { consonants_left.SetUiValue = value; consonants_right.SetUiValue = value; } }
 
-        public SetUiValueDelegate SetSharpMuffledUiValue { set { sharp_muffleds_left.SetUiValue = value; sharp_muffled_right.SetUiValue = value; } }
+        public SetUiValueDelegate SetSharpMuffledUiValue { set { sharp_muffled_left.SetUiValue = value; sharp_muffled_right.SetUiValue = value; } }
 
         static Dictionary<string, SliderConstant> sliders = SliderConstant.GetAllSliders();
         public SliderController()
@@ -163,7 +163,7 @@ namespace quavera
             };
 
             // The average over freq5..freq10 is mapped with freq5's range.
-            var sharp_muffleds_left_names = new List<string>{
+            var sharp_muffled_left_names = new List<string>{
                 "/fbcomp/gain/filterbank/freq5",
                 "/fbcomp/gain/filterbank/freq6",
                 "/fbcomp/gain/filterbank/freq7",
@@ -171,7 +171,7 @@ namespace quavera
                 "/fbcomp/gain/filterbank/freq9",
                 "/fbcomp/gain/filterbank/freq10"
             };
-            var sharp_muffleds_right_names = new List<string>{
+            var sharp_muffled_right_names = new List<string>{
                 "/fbcomp/gain/filterbank/freq5",
                 "/fbcomp/gain/filterbank/freq6",
                 "/fbcomp/gain/filterbank/freq7",
@@ -200,8 +200,8 @@ namespace quavera
             consonants_left = new AggregatedSlider(0, "consonants_left", consonants_left_names);
             consonants_right = new AggregatedSlider(1, "consonants_right", consonants_right_names);
 
-            sharp_muffleds_left = new AggregatedSlider(0, "sharp_muffleds_left", sharp_muffleds_left_names);
-            sharp_muffled_right = new AggregatedSlider(1, "sharp_muffled_right", sharp_muffleds_right_names);
+            sharp_muffled_left = new AggregatedSlider(0, "sharp_muffled_left", sharp_muffled_left_names);
+            sharp_muffled_right = new AggregatedSlider(1, "sharp_muffled_right", sharp_muffled_right_names);
         }
 
         /// <summary>
@@ -229,7 +229,7 @@ namespace quavera
             consonants_left.HandleConfigurationChange(configuration);
             consonants_right.HandleConfigurationChange(configuration);
 
-            sharp_muffleds_left.HandleConfigurationChange(configuration);
+            sharp_muffled_left.HandleConfigurationChange(configuration);
             sharp_muffled_right.HandleConfigurationChange(configuration);
         }
 
@@ -287,7 +287,7 @@ namespace quavera
         /// <summary>
         /// Applies a vowels slider move to the chosen ear.
         /// </summary>
-        public void SetVowersSliderValue(int channel, int new_value)
+        public void SetVowelsSliderValue(int channel, int new_value)
         {
             if (0 == channel)
             {
@@ -315,7 +315,7 @@ namespace quavera
         {
             if (0 == channel)
             {
-                sharp_muffleds_left.HandleUiValueChange(new_value);
+                sharp_muffled_left.HandleUiValueChange(new_value);
             }
             else if (1 == channel)
             {

@@ -599,7 +599,7 @@ namespace BrinoNex.Models
                     this.sliderController.SetRichSliderValue(channel == ChannelType.Left ? 0 : 1, value);
                     break;
                 case ParameterType.Vowels:
-                    this.sliderController.SetVowersSliderValue(channel == ChannelType.Left ? 0 : 1, value);
+                    this.sliderController.SetVowelsSliderValue(channel == ChannelType.Left ? 0 : 1, value);
                     break;
                 case ParameterType.Consonants:
                     this.sliderController.SetConsonantsSliderValue(channel == ChannelType.Left ? 0 : 1, value);
