@@ -169,8 +169,7 @@ namespace quavera
       byte[] data = ProtectedData.Unprotect(cipherBytes, bytes, DataProtectionScope.CurrentUser);
       // Parsed with the current culture, so it has to match the culture used when saving or Parse
       // throws.
-      DateTime result = DateTime.Parse(new string(Encoding.UTF8.GetChars(data)));
-      return result;
+      return DateTime.Parse(new string(Encoding.UTF8.GetChars(data)));
     }
 
     private string getSavedFbToken()
@@ -224,8 +223,7 @@ namespace quavera
       }
 
       byte[] data = ProtectedData.Unprotect(cipherBytes, bytes, DataProtectionScope.CurrentUser);
-      NetworkCredential result = JsonConvert.DeserializeObject<NetworkCredential>(new string(Encoding.UTF8.GetChars(data)));
-      return result;
+      return JsonConvert.DeserializeObject<NetworkCredential>(new string(Encoding.UTF8.GetChars(data)));
     }
 
     /// <summary>

@@ -736,20 +736,18 @@ namespace quavera
       {
         foreach (var entry in current_configuration.ParametersLeft)
         {
-          string newName = null;
           // Every name in the configuration has to be a mono name in this table; an unknown one
           // throws KeyNotFoundException and the upload stops.
-          newName = mono_to_stereo_left_parameters[entry.Key];
+          var newName = mono_to_stereo_left_parameters[entry.Key];
           // A copy carries the server name, so the live configuration keeps its mono names.
           newConfig.Add(newName, new Parameter(entry.Value.channel, newName, entry.Value.value));
         }
         foreach (var entry in current_configuration.ParametersRight)
         {
-          string newName = null;
           // Replacing "left" changes both the channel segment and the side segment. Example:
           // "/fbcomp/gain/filterbank/freq1" gives "/fbcomp/leftchannel/gain/0/left/band/gain" and
           // then "/fbcomp/rightchannel/gain/0/right/band/gain".
-          newName = mono_to_stereo_left_parameters[entry.Key].Replace("left", "right");
+          var newName = mono_to_stereo_left_parameters[entry.Key].Replace("left", "right");
           newConfig.Add(newName, new Parameter(entry.Value.channel, newName, entry.Value.value));
         }
       }
