@@ -124,8 +124,7 @@ namespace BrinoNex.Common.SolutionEnvironment
             // Returns the first service whose name matches exactly; null when it is absent.
             foreach (ServiceController service in ServiceController.GetServices())
             {
-                var tb = service.ServiceName;
-                switch (tb)
+                switch (service.ServiceName)
                 {
                     case "Audiosrv":
                         return service;

@@ -24,7 +24,7 @@ namespace BrinoNex.Common.SolutionEnvironment
         /// <summary>
         /// Returns an empty string, not null, when neither location holds the component.
         /// </summary>
-        public static string DefaulApoDllSearch()
+        public static string DefaultApoDllSearch()
         {
 
             // Relative to the entry assembly, so the result depends on which executable loaded

@@ -66,9 +66,9 @@ namespace SelectDevices.Models
 
         public DeviceManager()
         {
-            IsApoLoaded = !string.IsNullOrEmpty(Product.DefaulApoDllSearch());
+            IsApoLoaded = !string.IsNullOrEmpty(Product.DefaultApoDllSearch());
             OnApoLoadedStatusChanged?.Invoke();
-            AddMessage(IsApoLoaded ? "Audio plug-in found: " + Product.DefaulApoDllSearch() : "Audio plug-in (sc-apo.dll) was not found.", !IsApoLoaded);
+            AddMessage(IsApoLoaded ? "Audio plug-in found: " + Product.DefaultApoDllSearch() : "Audio plug-in (sc-apo.dll) was not found.", !IsApoLoaded);
         }
 
         public static void AddMessage(string body, bool isError = false)
@@ -303,7 +303,7 @@ namespace SelectDevices.Models
         private string FindApoClsid()
         {
             if (apoClsid != null) return apoClsid;
-            var dll = Product.DefaulApoDllSearch();
+            var dll = Product.DefaultApoDllSearch();
             if (string.IsNullOrEmpty(dll)) return null;
             apoClsid = SearchApoClsid(dll);
             if (apoClsid == null)
