@@ -114,7 +114,7 @@ namespace BrinoNex {
                         // Waits at most 1000 ms. On timeout this launch still shuts down without
                         // reaching the other instance.
                         pipeClient.Connect(1000);
-                        pipeClient.WriteByte(1);
+                        pipeClient.WriteByte((byte)EPipeCommands.Show);
                         logger.Debug("Sent Show Window pipe message to the other BrinoNex instance");
                     } catch (TimeoutException) {
                         logger.Error("No Pipe Server has been found for the other BrinoNex instance!");
@@ -268,7 +268,7 @@ namespace BrinoNex {
         /// -1 from ReadByte parses to (EPipeCommands)-1, and unless a member has that value it
         /// falls to the default branch.
         /// </summary>
-        private EPipeCommands InterpretePipeCommand(int value) {
+        private EPipeCommands InterpretPipeCommand(int value) {
             EPipeCommands command;
             if (Enum.TryParse<EPipeCommands>(string.Format("{0}", value), out command)) {
                 logger.Debug("Interpreted pipe command: " + command.ToString());
@@ -285,7 +285,7 @@ namespace BrinoNex {
             do {
                 pipeServerStream.WaitForConnection();
                 if (pipeServerStream.IsConnected) {
-                    ActOnPipeCommand(InterpretePipeCommand(pipeServerStream.ReadByte()));
+                    ActOnPipeCommand(InterpretPipeCommand(pipeServerStream.ReadByte()));
                     pipeServerStream.Disconnect();
                 } else {
                     logger.Warn("Pipe server stream is not connected!");
