@@ -130,9 +130,8 @@ namespace BrinoNex.Models
 
 		public ActionResult LoginWithSavedCreds()
         {
-            ActionResult result;
 			LoginProgress = LoginProgress.InProgress;
-			result = dspService.LoginWithSavedCreds();
+			var result = dspService.LoginWithSavedCreds();
 
            if (result.Success == true) {
 				if (!autoReloginTimer.IsEnabled)
@@ -516,7 +515,7 @@ namespace BrinoNex.Models
 
                             if (analyticsMgr.IsUsageDurationValid(time))
                             {
-                                analyticsMgr.SendEvent(AnalyticsMgr.Category.appEvent, AnalyticsMgr.Action.usageDuration, 0, value: time);
+                                analyticsMgr.SendEvent(AnalyticsMgr.Category.appEvent, AnalyticsMgr.Action.usageDuration, AnalyticsMgr.Label.NotSet, value: time);
                                 analyticsMgr.SendUserTiming(AnalyticsMgr.SessionTracking.usageSession,
                                         AnalyticsMgr.Label.AdjustSound, time);
                             }
@@ -712,14 +711,10 @@ namespace BrinoNex.Models
 
             //Decrypt the data using DataProtectionScope.CurrentUser. The result can be decrypted
             //  only by the same current user.
-            var unENcryptedData = ProtectedData.Unprotect(arrProfileByte, arrEntropyByte, DataProtectionScope.CurrentUser);
+            var decryptedData = ProtectedData.Unprotect(arrProfileByte, arrEntropyByte, DataProtectionScope.CurrentUser);
             
-            Profile profile = null;
-
-            var jsonProfile = new string(Encoding.UTF8.GetChars(unENcryptedData));
-            profile = JsonConvert.DeserializeObject<Profile>(jsonProfile);
-
-            return profile;
+            var jsonProfile = new string(Encoding.UTF8.GetChars(decryptedData));
+            return JsonConvert.DeserializeObject<Profile>(jsonProfile);
 		}
 
         private bool isCoreTeamUser()

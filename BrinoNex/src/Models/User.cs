@@ -35,13 +35,13 @@ namespace BrinoNex.Models
 		/// <summary>
 		/// Until local settings are loaded, RememberMe defaults to true and Transparency to 1.0.
 		/// </summary>
-		private bool remeberMe = true;
+		private bool rememberMe = true;
 		public bool RememberMe
 		{
-			get => remeberMe;
+			get => rememberMe;
 			set
 			{
-				remeberMe = value;
+				rememberMe = value;
 				// The event fires on every assignment, even when the value is unchanged.
 				RememberMeChanged?.Invoke(value);
 			}
