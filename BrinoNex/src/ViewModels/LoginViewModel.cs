@@ -73,24 +73,24 @@ namespace BrinoNex.ViewModels
                                         out uint dpiY);
             // Scale factor against the 96 dpi baseline, e.g. 144 dpi gives 1.5. Screen bounds are
             // in physical pixels and are divided by this to get WPF units.
-            var doubledpis = new Tuple<double, double>(dpiX / 96.0, dpiY / 96.0);
+            var dpiScaling = new Tuple<double, double>(dpiX / 96.0, dpiY / 96.0);
 
             ForgotAccountCommand = new Command(o =>
             {
                 // Places the dialog a quarter of the way down: 1080 px tall at scale 1.5 gives
                 // 1080 / (4 * 1.5) = 180.
-                var wind = new ForgotPasswordWindow(model) { Top = (double)Screen.PrimaryScreen.Bounds.Height / (4.0 * doubledpis.Item2) };
+                var wind = new ForgotPasswordWindow(model) { Top = Screen.PrimaryScreen.Bounds.Height / (4.0 * dpiScaling.Item2) };
                 // Centres horizontally in WPF units: 1920 / 1.5 = 1280, so a 400-wide window gets
                 // Left = (1280 - 400) / 2 = 440.
-                wind.Left = (Screen.PrimaryScreen.Bounds.Width / doubledpis.Item1 - wind.Width) / 2;
+                wind.Left = (Screen.PrimaryScreen.Bounds.Width / dpiScaling.Item1 - wind.Width) / 2;
                 wind.ShowDialog();
             });
             NeedAccountCommand = new Command(o =>
             {
                 analyticsMgr.SendScreen(AnalyticsMgr.Screen.store_links_screen);
                 analyticsMgr.SendEvent(AnalyticsMgr.Category.interaction, AnalyticsMgr.Action.buttonClick, AnalyticsMgr.Label.CreateAccount);
-                var needWind = new NeedAccountWindow() { Top = (double)Screen.PrimaryScreen.Bounds.Height / (4.0 * doubledpis.Item2) };
-                needWind.Left = (Screen.PrimaryScreen.Bounds.Width / doubledpis.Item1 - needWind.Width) / 2;
+                var needWind = new NeedAccountWindow() { Top = Screen.PrimaryScreen.Bounds.Height / (4.0 * dpiScaling.Item2) };
+                needWind.Left = (Screen.PrimaryScreen.Bounds.Width / dpiScaling.Item1 - needWind.Width) / 2;
                 needWind.ShowDialog();
             });
         }

@@ -504,7 +504,7 @@ namespace BrinoNex.ViewModels
             {
                 devicesNotificationClient = new AudioServiceNotificationClient();
                 InitializeSystemVolume();
-                worker.DoWork += worker_MonitroAudiosrvRestart;
+                worker.DoWork += worker_MonitorAudiosrvRestart;
                 worker.RunWorkerAsync();
                 // A default-device change re-reads the device and moves the volume subscription to
                 // it.
@@ -533,7 +533,7 @@ namespace BrinoNex.ViewModels
                                                      out uint dpiY);
             // Same 96 dpi scale as the login dialog. It is applied only to the profile dialogs
             // below.
-            var doubledpis = new Tuple<double,double>(dpiX / 96.0, dpiY / 96.0);
+            var dpiScaling = new Tuple<double,double>(dpiX / 96.0, dpiY / 96.0);
             ShowHelpCommand = new Command(o =>
             {
                 var wind = new TipsWindow();
@@ -633,8 +633,8 @@ namespace BrinoNex.ViewModels
                         break;
                     case SessionStates.Ready:
                         {
-                            var addWnd = new AddProfile(Model) { Top = Screen.PrimaryScreen.Bounds.Height / (2 * doubledpis.Item2) };
-                            addWnd.Left = (Screen.PrimaryScreen.Bounds.Width / doubledpis.Item1 - addWnd.Width) / 2;
+                            var addWnd = new AddProfile(Model) { Top = Screen.PrimaryScreen.Bounds.Height / (2 * dpiScaling.Item2) };
+                            addWnd.Left = (Screen.PrimaryScreen.Bounds.Width / dpiScaling.Item1 - addWnd.Width) / 2;
                             addWnd.ShowDialog();
                         }
                         break;
@@ -659,8 +659,8 @@ namespace BrinoNex.ViewModels
                         break;
                     case SessionStates.Ready:
                         {
-                            var deleteWnd = new DeleteProfileConfirmationView(Model) { Top = Screen.PrimaryScreen.Bounds.Height / (2 * doubledpis.Item2) };
-                            deleteWnd.Left = (Screen.PrimaryScreen.Bounds.Width / doubledpis.Item1 - deleteWnd.Width) / 2;
+                            var deleteWnd = new DeleteProfileConfirmationView(Model) { Top = Screen.PrimaryScreen.Bounds.Height / (2 * dpiScaling.Item2) };
+                            deleteWnd.Left = (Screen.PrimaryScreen.Bounds.Width / dpiScaling.Item1 - deleteWnd.Width) / 2;
                             deleteWnd.ShowDialog();
                         }
                         break;
@@ -716,11 +716,11 @@ namespace BrinoNex.ViewModels
         /// Runs on the worker's background thread for the life of the process. It blocks until the
         /// audio service restarts, refreshes the volume controls, then waits again.
         /// </summary>
-        private void worker_MonitroAudiosrvRestart(object sender, DoWorkEventArgs e)
+        private void worker_MonitorAudiosrvRestart(object sender, DoWorkEventArgs e)
         {
             AudioServiceNotificationClient.WaitForAudioServiceToRestart();
             tryUpdatingVolumeControls();
-            worker_MonitroAudiosrvRestart(sender, e);
+            worker_MonitorAudiosrvRestart(sender, e);
         }
         private bool? tryUpdatingVolumeControls()
         {
