@@ -230,7 +230,7 @@ namespace BrinoNex.Views
 
                 try
                 {
-                    var GmailProc = new Process
+                    var outlookProcess = new Process
                     {
                         StartInfo =
                         {
@@ -240,7 +240,7 @@ namespace BrinoNex.Views
                         }
                     };
 
-                    GmailProc.Start();
+                    outlookProcess.Start();
                 }
                 catch (Exception e0)
                 {
@@ -377,11 +377,9 @@ namespace BrinoNex.Views
         }
         private void ShowNavigationWindow(string uri)
         {
-            Uri willAddress;
-
             // Throws for a relative path. Every caller wraps this call in a try that reports the
             // failure to the user.
-            willAddress = new Uri(uri, UriKind.Absolute);
+            var address = new Uri(uri, UriKind.Absolute);
 
             // A single NavigationWindow is reused. Closed clears the field so the next call builds
             // a new one instead of touching a closed window.
@@ -393,7 +391,7 @@ namespace BrinoNex.Views
                     navigationWindow = null;
                 };
             }
-            navigationWindow.Source = willAddress;
+            navigationWindow.Source = address;
             navigationWindow.Show();
         }
         public void showRecommendationsForUse()
@@ -645,12 +643,12 @@ namespace BrinoNex.Views
                     bezier.Point3 = GetThumbPoint(Right_Slider1);
                     // Both control points share the middle X and sit a quarter of the vertical
                     // rise in from each end, giving a smooth S between the points. For example,
-                    // from (0,100) to (80,40): middleX is 40, offetY is -15, Point1 is (40,85) and
+                    // from (0,100) to (80,40): middleX is 40, offsetY is -15, Point1 is (40,85) and
                     // Point2 is (40,55).
                     var middleX = (pathFigure.StartPoint.X + bezier.Point3.X) * 0.5d;
-                    var offetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
-                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offetY);
-                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offetY);
+                    var offsetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
+                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offsetY);
+                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offsetY);
                 }
         }
 
@@ -675,9 +673,9 @@ namespace BrinoNex.Views
                          Right_Slider1.Maximum) *
                         Right_Slider1.ActualHeight);
                     var middleX = (pathFigure.StartPoint.X + bezier.Point3.X) * 0.5d;
-                    var offetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
-                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offetY);
-                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offetY);
+                    var offsetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
+                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offsetY);
+                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offsetY);
                 }
         }
 
@@ -693,9 +691,9 @@ namespace BrinoNex.Views
                     bezier.Point3 = GetThumbPoint(Right_Slider2);
 
                     var middleX = (pathFigure.StartPoint.X + bezier.Point3.X) * 0.5d;
-                    var offetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
-                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offetY);
-                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offetY);
+                    var offsetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
+                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offsetY);
+                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offsetY);
                 }
         }
 
@@ -717,9 +715,9 @@ namespace BrinoNex.Views
                         Right_Slider2.ActualHeight);
 
                     var middleX = (pathFigure.StartPoint.X + bezier.Point3.X) * 0.5d;
-                    var offetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
-                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offetY);
-                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offetY);
+                    var offsetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
+                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offsetY);
+                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offsetY);
                 }
         }
 
@@ -735,9 +733,9 @@ namespace BrinoNex.Views
                     bezier.Point3 = GetThumbPoint(Right_Slider3);
 
                     var middleX = (pathFigure.StartPoint.X + bezier.Point3.X) * 0.5d;
-                    var offetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
-                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offetY);
-                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offetY);
+                    var offsetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
+                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offsetY);
+                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offsetY);
                 }
         }
 
@@ -759,9 +757,9 @@ namespace BrinoNex.Views
                         Right_Slider3.ActualHeight);
 
                     var middleX = (pathFigure.StartPoint.X + bezier.Point3.X) * 0.5d;
-                    var offetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
-                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offetY);
-                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offetY);
+                    var offsetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
+                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offsetY);
+                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offsetY);
                 }
         }
 
@@ -777,9 +775,9 @@ namespace BrinoNex.Views
                     bezier.Point3 = GetThumbPoint(Right_Slider4);
 
                     var middleX = (pathFigure.StartPoint.X + bezier.Point3.X) * 0.5d;
-                    var offetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
-                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offetY);
-                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offetY);
+                    var offsetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
+                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offsetY);
+                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offsetY);
                 }
         }
 
@@ -801,9 +799,9 @@ namespace BrinoNex.Views
                         Right_Slider4.ActualHeight);
 
                     var middleX = (pathFigure.StartPoint.X + bezier.Point3.X) * 0.5d;
-                    var offetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
-                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offetY);
-                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offetY);
+                    var offsetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
+                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offsetY);
+                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offsetY);
                 }
         }
 
@@ -820,9 +818,9 @@ namespace BrinoNex.Views
                     bezier.Point3 = new Point(Parent.ActualWidth, (Parent.ActualHeight * 0.5d));
 
                     var middleX = (pathFigure.StartPoint.X + bezier.Point3.X) * 0.5d;
-                    var offetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
-                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offetY);
-                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offetY);
+                    var offsetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
+                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offsetY);
+                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offsetY);
                 }
         }
 
@@ -841,9 +839,9 @@ namespace BrinoNex.Views
                     bezier.Point3 = new Point(Parent.ActualWidth, (Parent.ActualHeight * 0.5d));
 
                     var middleX = (pathFigure.StartPoint.X + bezier.Point3.X) * 0.5d;
-                    var offetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
-                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offetY);
-                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offetY);
+                    var offsetY = (bezier.Point3.Y - pathFigure.StartPoint.Y) * 0.25d;
+                    bezier.Point1 = new Point(middleX, pathFigure.StartPoint.Y + offsetY);
+                    bezier.Point2 = new Point(middleX, bezier.Point3.Y - offsetY);
                 }
         }
 
@@ -901,8 +899,8 @@ namespace BrinoNex.Views
 
         private void TabControl_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var TabControl = sender as TabControl;
-            var tabItem = TabControl.SelectedItem as TabItem;
+            var tabControl = sender as TabControl;
+            var tabItem = tabControl.SelectedItem as TabItem;
 
             Recalculate();
 
