@@ -44,7 +44,7 @@ namespace BrinoNex.Views
             Dispatcher?.InvokeAsync(async () =>
             {
                 var tcs = new TaskCompletionSource<string>();
-                Browser.Navigated += (senderw, args) =>
+                Browser.Navigated += (s, args) =>
                 {
                     if (args.Uri != null)
                     {

@@ -66,11 +66,11 @@ namespace BrinoNex.Views.AttachedProperties
             // The scroller is looked up on Loaded because the template is not applied before then.
             // True subscribes; false detaches the behaviour.
             if (!(sender is ListBox myListBox)) return;
-            myListBox.Loaded -= listboxLoaded;
+            myListBox.Loaded -= ListBoxFirstLoaded;
             myListBox.SelectionChanged -= ListBoxSelectionChanged;
             myListBox.Loaded -= ListBoxLoaded;
             myListBox.LayoutUpdated -= ListBoxLayoutUpdated;
-            if ((bool)e.NewValue) myListBox.Loaded += listboxLoaded;
+            if ((bool)e.NewValue) myListBox.Loaded += ListBoxFirstLoaded;
         }
  
         private static void AnimateScroll(ScrollViewer scrollViewer, double ToValue)
@@ -104,11 +104,11 @@ namespace BrinoNex.Views.AttachedProperties
             AnimateScroll(Scroller(listBox), xPos);
         }
  
-        private static void listboxLoaded(object sender, RoutedEventArgs e)
+        private static void ListBoxFirstLoaded(object sender, RoutedEventArgs e)
         {
             if (!(sender is ListBox listBox)) return;
             // Once per ListBox: the handlers below stay when it is unloaded and loaded again.
-            listBox.Loaded -= listboxLoaded;
+            listBox.Loaded -= ListBoxFirstLoaded;
             SetTimeDuration(Scroller(listBox), new TimeSpan(0, 0, 0, 0, 200));
 
             listBox.SelectionChanged += ListBoxSelectionChanged;

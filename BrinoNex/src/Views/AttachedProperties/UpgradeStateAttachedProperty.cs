@@ -10,16 +10,16 @@ namespace BrinoNex.Views.AttachedProperties
         /// The property is registered as "UpgradeState", and that is the name XAML uses. Its
         /// default is the enum's zero value, and it has no change callback.
         /// </summary>
-        public static readonly DependencyProperty MessageTypeProperty = DependencyProperty.RegisterAttached("UpgradeState", typeof(UpgradeStates), typeof(UpgradeStateAttachedProperty));
+        public static readonly DependencyProperty UpgradeStateProperty = DependencyProperty.RegisterAttached("UpgradeState", typeof(UpgradeStates), typeof(UpgradeStateAttachedProperty));
 
         public static UpgradeStates GetUpgradeState(DependencyObject obj)
         {
-            return (UpgradeStates)obj.GetValue(MessageTypeProperty);
+            return (UpgradeStates)obj.GetValue(UpgradeStateProperty);
         }
 
         public static void SetUpgradeState(DependencyObject obj, UpgradeStates value)
         {
-            obj.SetValue(MessageTypeProperty, value);
+            obj.SetValue(UpgradeStateProperty, value);
         }
     }
 }
