@@ -92,15 +92,11 @@ namespace quavera
     /// </summary>
     public ConfigurationStereo GetCurrentConfiguration()
     {
-      ConfigurationStereo result = null;
       if (currentDspParameters == null)
       {
         UpdateCurrentConfiguration();
-        result = current_configuration;
       }
-      else
-        result = current_configuration;
-      return result;
+      return current_configuration;
     }
 
     /// <summary>
