@@ -183,12 +183,6 @@ namespace BrinoNex.ViewModels
                 {
                     return;
                 }
-
-               
-                if (mSystemVolume == value)
-                {
-                    return;
-                }
                 analytics.AnalyticsMgr.getInstance().SendSliderMove(analytics.AnalyticsMgr.Label.SystemVolumeSlider);
 
                 // With no device, the cached value is left unchanged, so the slider keeps its
@@ -217,8 +211,6 @@ namespace BrinoNex.ViewModels
                 mSystemVolume = value;
 
                 RaisePropertyChanged("SystemVolume");
-                RaisePropertyChanged("SystemVolume");
-                    
             }
         }
 
